@@ -1,0 +1,11 @@
+namespace FH2Common
+{
+    public enum CustomMessageBoxIcons
+    {
+        NONE,
+        ERROR,
+        WARNING,
+        INFORMATION,
+        QUESTION,
+    }
+}
