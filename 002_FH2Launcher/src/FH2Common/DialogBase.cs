@@ -39,6 +39,11 @@ namespace FH2Common
             SuspendLayout();
         }
         
+        protected void AfterCreatingControls()
+        {
+            AfterCreatingControls(null, false);
+        }
+
         protected void AfterCreatingControls(Form owner, bool disableCloseButton)
         {
             // Together with FixedDialog this locks the size, so call it only once the final size
@@ -108,6 +113,11 @@ namespace FH2Common
                 button.Height = height;
         }
         
+        public static void AdjustButtonSize(Button button)
+        {
+            AdjustButtonSize(button, 90, 25);
+        }
+
         public static void ShowAdminShieldIcon(Button button)
         {
             // The shield is drawn only by system-styled buttons. Reading Handle below creates the

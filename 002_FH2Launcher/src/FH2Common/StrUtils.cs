@@ -11,7 +11,7 @@ namespace FH2Common
     {
         public static readonly CultureInfo InvariantCulture = GetInvariantCulture();
 
-        public static bool Eq(string str1, params string[] str2)
+        public static bool Eq(this string str1, params string[] str2)
         {
             foreach (string s in str2)
             {
@@ -21,7 +21,7 @@ namespace FH2Common
             return false;
         }
 
-        public static bool IsEmpty(string str)
+        public static bool IsEmpty(this string str)
         {
             if (str == null)
                 return true;
@@ -49,7 +49,7 @@ namespace FH2Common
         }
 
         // Escapes a command line argument according to MSVCRT that is used for compiling most C programs
-        public static string EscapeCommandLineArg(string arg)
+        public static string EscapeCommandLineArg(this string arg)
         {
             if (string.IsNullOrEmpty(arg))
                 return "\"\"";
@@ -114,23 +114,23 @@ namespace FH2Common
             return decimal.Parse(str, StrUtils.InvariantCulture);
         }
 
-        public static string ToStr(int v)
+        public static string ToStr(this int v)
         {
             return v.ToString(StrUtils.InvariantCulture);
         }
 
-        public static string ToStr(decimal v)
+        public static string ToStr(this decimal v)
         {
             return v.ToString(StrUtils.InvariantCulture);
         }
 
-        public static string GetNumberWithNoun(int number, string singularNoun, string pluralNoun)
+        public static string GetNumberWithNoun(this int number, string singularNoun, string pluralNoun)
         {
             return string.Format("{0} {1}", number,
                                  number == 1 ? singularNoun : pluralNoun);
         }
 
-        public static string UppercaseFirst(string s)
+        public static string UppercaseFirst(this string s)
         {
             // Check for empty string.
             if (string.IsNullOrEmpty(s))

@@ -1,0 +1,36 @@
+#!/usr/bin/env bash
+# Starts the server stand-ins on this machine; run as root. The https web server (webserver.py)
+# serves $FH2_WWW (default /tmp/fh2-www) for every host name the code names, which /etc/hosts
+# points at 127.0.0.1, with a certificate from a local CA that Mono trusts. Beta logins it
+# accepts are the "login:password" lines of $FH2_STUBS/beta-logins (default /tmp/fh2-stubs).
+# Used by .ci/run, the README and the tests; running it again restarts the servers.
+set -euo pipefail
+here=$(cd "$(dirname "$0")" && pwd)
+state=${FH2_STUBS:-/tmp/fh2-stubs}
+www=${FH2_WWW:-/tmp/fh2-www}
+hosts="mirror1.example mirror2.example proxy.example beta.example dl.community.example dl.mappack.example"
+mkdir -p "$state" "$www"
+touch "$state/beta-logins"
+
+if [ ! -f "$state/server.pem" ]; then
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=FH2 stand-in CA" -keyout "$state/ca.key" -out "$state/ca.pem" 2>/dev/null
+  openssl req -newkey rsa:2048 -nodes -subj "/CN=FH2 stand-in" -keyout "$state/server.key" -out "$state/server.csr" 2>/dev/null
+  echo "subjectAltName=$(echo $hosts | sed 's/\([^ ]*\)/DNS:\1/g; s/ /,/g')" > "$state/ext"
+  openssl x509 -req -in "$state/server.csr" -CA "$state/ca.pem" -CAkey "$state/ca.key" -CAcreateserial -days 3650 -extfile "$state/ext" -out "$state/server.pem" 2>/dev/null
+fi
+cp "$state/ca.pem" /usr/local/share/ca-certificates/fh2-stand-in-ca.crt
+# With Debian's ca-certificates-mono this also runs Mono's cert-sync.
+update-ca-certificates >/dev/null 2>&1
+
+sed -i '/# fh2 stand-ins$/d' /etc/hosts
+echo "127.0.0.1 $hosts # fh2 stand-ins" >> /etc/hosts
+
+if [ -f "$state/webserver.pid" ]; then kill "$(cat "$state/webserver.pid")" 2>/dev/null || true; sleep 0.5; fi
+nohup python3 "$here/webserver.py" "$www" "$state/server.pem" "$state/server.key" "$state/beta-logins" >"$state/webserver.log" 2>&1 &
+echo $! > "$state/webserver.pid"
+for i in $(seq 50); do
+  python3 -c "import urllib.request; urllib.request.urlopen('https://mirror1.example/')" 2>/dev/null && exit 0
+  sleep 0.2
+done
+echo "the web server stand-in did not start; see $state/webserver.log" >&2
+exit 1

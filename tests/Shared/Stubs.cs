@@ -1,0 +1,88 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+
+namespace FH2Tests
+{
+    /// <summary>
+    /// The stand-ins of stubs/, as the tests use them: game folders, published versions.
+    /// </summary>
+    public static class Stubs
+    {
+        public static readonly string RepoRoot = FindRepoRoot();
+        public static readonly string Binaries = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
+#if BETA
+        public const string Configuration = "Beta";
+#else
+        public const string Configuration = "Debug";
+#endif
+
+        static string FindRepoRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "FH2.slnx")))
+                dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+
+        public static string Script(string script, params string[] args)
+        {
+            var psi = new ProcessStartInfo(script.EndsWith(".py") ? "python3" : "bash", "\"" + Path.Combine(RepoRoot, script) + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            psi.EnvironmentVariables["CONFIGURATION"] = Configuration;
+            using (Process p = Process.Start(psi))
+            {
+                string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0) throw new Exception(script + " failed: " + output);
+                return output;
+            }
+        }
+
+        public static string NewFolder()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "fh2-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        /// <summary>A stand-in game install of this version, with the built binaries in its bin.</summary>
+        public static string MakeGame(string version)
+        {
+            string game = NewFolder();
+            Script("stubs/game/make-game.sh", game, version, Binaries);
+            return game;
+        }
+
+        /// <summary>Writes files (relative path, text) under a new folder.</summary>
+        public static string Files(params string[] pathsAndTexts)
+        {
+            string dir = NewFolder();
+            for (int i = 0; i < pathsAndTexts.Length; i += 2)
+            {
+                string path = Path.Combine(dir, pathsAndTexts[i]);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, pathsAndTexts[i + 1]);
+            }
+            return dir;
+        }
+
+        public static string ModDesc(string version)
+        {
+            return "<mod><version>" + version + "</version></mod>";
+        }
+
+        /// <summary>Clears the cached static strings of a class, such as PathHelper's paths.</summary>
+        public static void ResetStatics(Type type)
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+                if (field.FieldType == typeof(string) && !field.IsLiteral && !field.IsInitOnly)
+                    field.SetValue(null, null);
+        }
+    }
+}

@@ -1,0 +1,22 @@
+#!/usr/bin/env bash
+# Builds everything in the normal and the beta configuration and runs every test project under
+# Mono and Xvfb, after (re)starting the server stand-ins (stubs/servers/start.sh; needs root).
+set -uo pipefail
+cd "$(dirname "$0")/.."
+export MONO_IOMAP=all
+runner=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
+log=$(mktemp)
+status=0
+bash stubs/servers/start.sh || exit 1
+for conf in Debug Beta; do
+  dotnet build FH2.slnx -c "$conf" -nologo -v q || exit 1
+  for dll in tests/*/bin/"$conf"/net48/*.Tests.dll; do
+    echo "== $dll"
+    xvfb-run -a mono "$runner" "$dll" -parallel none 2>&1 | tee -a "$log"
+    [ "${PIPESTATUS[0]}" -eq 0 ] || status=1
+  done
+done
+# One closing line over every run: "N passed, N failed".
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$log" |
+  awk '{ t += $1; e += $2; f += $3; s += $4 } END { printf "%d passed, %d failed, %d skipped\n", t - f - s, f + e, s }'
+exit $status
