@@ -10,7 +10,7 @@ status=0
 bash stubs/servers/start.sh || exit 1
 for conf in Debug Beta; do
   dotnet build FH2.slnx -c "$conf" -nologo -v q || exit 1
-  for dll in tests/*/bin/"$conf"/net48/*.Tests.dll; do
+  for dll in tests/*/bin/"$conf"/net48/*.Tests.dll tests/*/game/"$conf"/mods/fh2/bin/*.Tests.dll; do
     echo "== $dll"
     xvfb-run -a mono "$runner" "$dll" -parallel none 2>&1 | tee -a "$log"
     [ "${PIPESTATUS[0]}" -eq 0 ] || status=1

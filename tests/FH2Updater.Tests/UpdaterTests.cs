@@ -11,7 +11,7 @@ namespace FH2Updater.Tests
 {
     public class UpdaterTests
     {
-        const string BetaLogin = "tester", BetaPassword = "secret";
+        const string BetaLogin = Stubs.BetaLogin, BetaPassword = Stubs.BetaPassword;
 
         static int RunUpdater(Ui ui, Func<Form, bool> script, params string[] args)
         {
@@ -33,37 +33,32 @@ namespace FH2Updater.Tests
             return args.ToArray();
         }
 
-        static UpdaterTests()
-        {
-            File.WriteAllText("/tmp/fh2-stubs/beta-logins", BetaLogin + ":" + BetaPassword + "\n");
-        }
-
         [Fact]
         public void UpdateDownloadsAppliesAndPlayStartsTheLauncherWithItsArguments()
         {
-            string game = Stubs.MakeGame("2.6.0");
+            string game = Stubs.MakeGame("2.6.100");
             string bin = Path.Combine(game, "mods", "fh2", "bin");
             // The installed version came with its torrent; one of its folders is gone from the new one.
-            string oldContent = Stubs.Files("mods/fh2/obsolete/old.txt", "old", "mods/fh2/kept.txt", "kept", "mods/fh2/bin/mod.desc", Stubs.ModDesc("2.6.0"));
-            Stubs.Script("stubs/servers/maketorrent.py", oldContent, Path.Combine(bin, "2.6.0.torrent"), "https://mirror1.example/unused/");
+            string oldContent = Stubs.Files("mods/fh2/obsolete/old.txt", "old", "mods/fh2/kept.txt", "kept", "mods/fh2/bin/mod.desc", Stubs.ModDesc("2.6.100"));
+            Stubs.Script("stubs/servers/maketorrent.py", oldContent, Path.Combine(bin, "2.6.100.torrent"), "https://mirror1.example/unused/");
             Directory.CreateDirectory(Path.Combine(game, "mods", "fh2", "obsolete"));
             File.WriteAllText(Path.Combine(game, "mods", "fh2", "obsolete", "old.txt"), "old");
-            string newContent = Stubs.Files("mods/fh2/kept.txt", "kept", "mods/fh2/levels/new.txt", "new level", "mods/fh2/bin/mod.desc", Stubs.ModDesc("2.6.1"));
-            Stubs.Script("stubs/servers/publish.sh", "2.6.1", newContent);
+            string newContent = Stubs.Files("mods/fh2/kept.txt", "kept", "mods/fh2/levels/new.txt", "new level", "mods/fh2/bin/mod.desc", Stubs.ModDesc("2.6.101"));
+            Stubs.Script("stubs/servers/publish.sh", "2.6.101", newContent);
             File.Copy(Path.Combine(Stubs.Binaries, "GameStandIn.exe"), Path.Combine(bin, "FH2Launcher.exe"));
 
             var ui = new Ui();
-            int exitCode = RunUpdater(ui, form => Ui.Click(form, "Play") || Ui.Click(form, "Close"), UpdateArgs(game, "2.6.1", BetaLogin, "fh2://host.example:16567", "two words"));
+            int exitCode = RunUpdater(ui, form => Ui.Click(form, "Play") || Ui.Click(form, "Close"), UpdateArgs(game, "2.6.101", BetaLogin, "fh2://host.example:16567", "two words"));
 
             Assert.Empty(ui.Messages);
             Assert.Equal(0, exitCode);
             Assert.Equal("new level", File.ReadAllText(Path.Combine(game, "mods", "fh2", "levels", "new.txt")));
             Assert.True(File.Exists(Path.Combine(game, "mods", "fh2", "kept.txt")));
             Assert.False(Directory.Exists(Path.Combine(game, "mods", "fh2", "obsolete")));
-            Assert.Contains("<version>2.6.1</version>", File.ReadAllText(Path.Combine(game, "mods", "fh2", "mod.desc")));
+            Assert.Contains("<version>2.6.101</version>", File.ReadAllText(Path.Combine(game, "mods", "fh2", "mod.desc")));
             Assert.False(File.Exists(Path.Combine(bin, "mod.desc")));
             Assert.False(File.Exists(Path.Combine(bin, "mod.desc.pre_update")));
-            Assert.False(File.Exists(Path.Combine(bin, "2.6.0.torrent")));
+            Assert.False(File.Exists(Path.Combine(bin, "2.6.100.torrent")));
             string record = Path.Combine(bin, "FH2Launcher.cmdline");
             for (int i = 0; i < 100 && !File.Exists(record); i++) Thread.Sleep(100);
             Assert.Equal("fh2://host.example:16567 \"two words\"", File.ReadAllText(record).Trim());
@@ -72,11 +67,11 @@ namespace FH2Updater.Tests
         [Fact]
         public void StopAsksFirstAndEndsWithoutStartingTheLauncher()
         {
-            string game = Stubs.MakeGame("2.6.0");
-            Stubs.Script("stubs/servers/publish.sh", "2.6.2");
+            string game = Stubs.MakeGame("2.6.100");
+            Stubs.Script("stubs/servers/publish.sh", "2.6.102");
             var ui = new Ui();
             // Stop in the main window, then Stop again to confirm.
-            int exitCode = RunUpdater(ui, form => Ui.Click(form, "Stop"), UpdateArgs(game, "2.6.2", BetaLogin));
+            int exitCode = RunUpdater(ui, form => Ui.Click(form, "Stop"), UpdateArgs(game, "2.6.102", BetaLogin));
 
             Assert.Equal(1, exitCode);
             Assert.Contains(ui.Messages, m => m.Contains("Do you want to stop the updating process?"));
@@ -85,7 +80,7 @@ namespace FH2Updater.Tests
         [Fact]
         public void AMissingTorrentOrARefusedBetaLoginIsReportedAndExitsOne()
         {
-            string game = Stubs.MakeGame("2.6.0");
+            string game = Stubs.MakeGame("2.6.100");
             var ui = new Ui();
             int exitCode = RunUpdater(ui, form => Ui.Click(form, "Close"), UpdateArgs(game, "9.9.9", BetaLogin));
             Assert.Equal(1, exitCode);
@@ -93,9 +88,9 @@ namespace FH2Updater.Tests
 
             if (BetaTest.IsBeta)
             {
-                Stubs.Script("stubs/servers/publish.sh", "2.6.3");
+                Stubs.Script("stubs/servers/publish.sh", "2.6.103");
                 ui = new Ui();
-                exitCode = RunUpdater(ui, form => Ui.Click(form, "Close"), UpdateArgs(game, "2.6.3", "intruder"));
+                exitCode = RunUpdater(ui, form => Ui.Click(form, "Close"), UpdateArgs(game, "2.6.103", "intruder"));
                 Assert.Equal(1, exitCode);
                 Assert.Contains(ui.Messages, m => m.Contains("401"));
             }
@@ -115,9 +110,9 @@ namespace FH2Updater.Tests
             string shaderCache = Path.Combine(appData, "Forgotten Hope 2", "mods", "bf2", "cache", "shaders");
             Directory.CreateDirectory(shaderCache);
 
-            string game = Stubs.MakeGame("2.6.0");
+            string game = Stubs.MakeGame("2.6.100");
             string mod = Path.Combine(game, "mods", "fh2"), bin = Path.Combine(mod, "bin");
-            string oldTorrent = Path.Combine(bin, "2.6.0.torrent"), newTorrent = Path.Combine(bin, "2.6.1.torrent");
+            string oldTorrent = Path.Combine(bin, "2.6.100.torrent"), newTorrent = Path.Combine(bin, "2.6.101.torrent");
             Stubs.Script("stubs/servers/maketorrent.py", Stubs.Files("mods/fh2/gone/a.txt", "a", "mods/fh2/mixed/b.txt", "b", "mods/fh2/both.txt", "c"), oldTorrent, "https://mirror1.example/unused/");
             Stubs.Script("stubs/servers/maketorrent.py", Stubs.Files("mods/fh2/both.txt", "c"), newTorrent, "https://mirror1.example/unused/");
             foreach (string file in new[] { "gone/a.txt", "mixed/b.txt", "mixed/users_own.txt", "both.txt" })
@@ -126,7 +121,7 @@ namespace FH2Updater.Tests
                 File.WriteAllText(Path.Combine(mod, file), "x");
             }
             File.Move(Path.Combine(mod, "mod.desc"), Path.Combine(bin, "mod.desc.pre_update"));
-            File.WriteAllText(Path.Combine(bin, "mod.desc"), Stubs.ModDesc("2.6.1"));
+            File.WriteAllText(Path.Combine(bin, "mod.desc"), Stubs.ModDesc("2.6.101"));
 
             var ui = new Ui();
             try
@@ -147,7 +142,7 @@ namespace FH2Updater.Tests
             Assert.False(File.Exists(Path.Combine(bin, "mod.desc.pre_update")));
             Assert.False(Directory.Exists(shaderCache));
             Assert.True(File.Exists(Path.Combine(appData, "Forgotten Hope 2", "Profiles", "0001", "Profile.con")));
-            Assert.Contains("<version>2.6.1</version>", File.ReadAllText(Path.Combine(mod, "mod.desc")));
+            Assert.Contains("<version>2.6.101</version>", File.ReadAllText(Path.Combine(mod, "mod.desc")));
 
             // Without torrents the archives that older versions left behind go.
             File.WriteAllText(Path.Combine(mod, "objects_client_textures.zip"), "legacy");

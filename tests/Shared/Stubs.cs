@@ -18,6 +18,14 @@ namespace FH2Tests
         public const string Configuration = "Debug";
 #endif
 
+        /// <summary>A beta login the web server stand-in accepts.</summary>
+        public const string BetaLogin = "tester", BetaPassword = "secret";
+
+        static Stubs()
+        {
+            File.WriteAllText("/tmp/fh2-stubs/beta-logins", BetaLogin + ":" + BetaPassword + "\n");
+        }
+
         static string FindRepoRoot()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;

@@ -136,7 +136,7 @@ namespace FH2Launcher.Configs
 			string versionString = null;
 			try
 			{
-				if (webClient.DownloadString(ServiceUrls.VersionCheckScript, worker, ref versionString) == WebClientExtension.DownloadResult.CANCELLED)
+				if (webClient.DownloadString(ServiceUrls.VersionCheckScript, worker, ref versionString) == WebClientAsyncResult.Canceled)
 				{
 					e.Cancel = true;
 					return null;

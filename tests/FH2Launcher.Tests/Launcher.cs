@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using FH2Tests;
+
+namespace FH2Launcher.Tests
+{
+    /// <summary>
+    /// The launcher as its tests start it: from the bin folder of a stand-in game install that
+    /// the tests build into, so it finds the game from its own place as it does in a real one.
+    /// </summary>
+    static class Launcher
+    {
+        public static readonly string Game = Path.GetDirectoryName(Path.GetDirectoryName(Path.GetDirectoryName(Stubs.Binaries)));
+        public static readonly string ModDir = Path.Combine(Game, "mods", "fh2");
+
+        static Launcher()
+        {
+            // The launcher's profiles go to a folder of the tests' own.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Stubs.NewFolder());
+        }
+
+        /// <summary>Lays the game install out anew and sets the settings a user would have.</summary>
+        public static void Prepare(bool firstRun = false)
+        {
+            Stubs.Script("stubs/game/make-game.sh", Game, "2.6.100", "none");
+            Properties.Settings.Default.Reset();
+            Properties.Settings.Default.FirstRun = firstRun;
+            // After the first run the account chosen is kept; "*" is the dummy account, no login.
+            if (!firstRun) Properties.Settings.Default.DefaultPlayerAccountId = "*";
+            Properties.Settings.Default.CheckForUpdatesOnStartup = false;
+            Configs.Update.SetBetaAccount(Stubs.BetaLogin, Stubs.BetaPassword);
+            Properties.Settings.Default.Save();
+        }
+
+        public static int Run(Ui ui, Func<Form, bool> script, params string[] args)
+        {
+            MethodInfo main = typeof(Program).GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+            return ui.Run(() => (int)main.Invoke(null, new object[] { args }), script);
+        }
+
+        /// <summary>A press and release of the left mouse button at a point of the control.</summary>
+        public static void Press(Control control, int x = 5, int y = 5)
+        {
+            Mouse(control, "OnMouseDown", x, y);
+            Mouse(control, "OnMouseUp", x, y);
+        }
+
+        public static void Mouse(Control control, string handler, int x, int y)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        public static Options.PageBase Page<T>(Form options)
+        {
+            return Ui.AllControls(options).OfType<T>().Cast<Options.PageBase>().First();
+        }
+    }
+}

@@ -1,0 +1,185 @@
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using FH2Launcher.Options;
+using FH2Tests;
+using Xunit;
+
+namespace FH2Launcher.Tests
+{
+    public class LauncherTests
+    {
+        [Fact]
+        public void StartsToTheMainWindowWhichMovesWhenDraggedAndClosesOnExit()
+        {
+            Launcher.Prepare();
+            var ui = new Ui();
+            Size clientSize = Size.Empty;
+            int menuButtons = 0, socialButtons = 0;
+            Point moved = Point.Empty;
+
+            int exitCode = Launcher.Run(ui, form =>
+            {
+                var main = (MainForm)form;
+                clientSize = main.ClientSize;
+                menuButtons = main.Controls.OfType<MainFormButton>().Count(b => !(b is SocialButton));
+                socialButtons = main.Controls.OfType<SocialButton>().Count();
+
+                Point start = main.Location;
+                Launcher.Mouse(main, "OnMouseDown", 100, 50);
+                Launcher.Mouse(main, "OnMouseMove", 110, 55);
+                Launcher.Mouse(main, "OnMouseUp", 110, 55);
+                moved = new Point(main.Location.X - start.X, main.Location.Y - start.Y);
+
+                Launcher.Press(Launcher.Field<MainFormButton>(main, "ButtonExit"));
+                return true;
+            });
+
+            Assert.Equal(0, exitCode);
+            Assert.Empty(ui.Messages);
+            Assert.Equal(Properties.Resources.Background.Size, clientSize);
+            Assert.Equal(4, menuButtons);
+            Assert.Equal(4, socialButtons);
+            Assert.Equal(new Point(10, 5), moved);
+        }
+
+        [Fact]
+        public void OptionsShowTheConFilesAndOkWritesTheChangesBack()
+        {
+            Launcher.Prepare();
+            string gameplayCon = Path.Combine(Launcher.ModDir, "fh2settings", "gameplay.con");
+            File.WriteAllText(gameplayCon, File.ReadAllText(gameplayCon).Replace("game.botNumber 16", "game.botNumber 20"));
+            var ui = new Ui();
+            int optionsOpened = 0;
+            object botsShown = null, botsReopened = null;
+
+            Launcher.Run(ui, form =>
+            {
+                if (form is MainForm)
+                {
+                    if (optionsOpened++ < 2)
+                        Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonOptions"));
+                    else
+                        form.Close();
+                }
+                else if (form is OptionsForm && optionsOpened == 1)
+                {
+                    PageBase gameplay = Launcher.Page<GameplayPage>(form);
+                    botsShown = gameplay["BotNumber"];
+                    gameplay["BotNumber"] = 30;
+                    gameplay["ShowInGameHelp"] = false;
+                    PageBase hud = Launcher.Page<HudPage>(form);
+                    hud["Crosshair"] = "Hide";
+                    // The HUD hotkey: Change, then the key is captured.
+                    hud["HotkeyEnabled"] = true;
+                    Launcher.Field<ListBox>(form, "ListBoxPages").SelectedItem = hud;
+                    Ui.Click(form, "Change");
+                    var key = Message.Create(form.Handle, 0x100, (System.IntPtr)Keys.F5, System.IntPtr.Zero);
+                    typeof(Form).GetMethod("ProcessCmdKey", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Invoke(form, new object[] { key, Keys.F5 });
+                    Ui.Click(form, "OK");
+                }
+                else if (form is OptionsForm)
+                {
+                    botsReopened = Launcher.Page<GameplayPage>(form)["BotNumber"];
+                    Ui.Click(form, "Cancel");
+                }
+                return true;
+            });
+
+            Assert.Empty(ui.Messages);
+            Assert.Equal(20, botsShown);
+            Assert.Equal(30, botsReopened);
+            string saved = File.ReadAllText(gameplayCon);
+            Assert.Contains("game.botNumber 30", saved);
+            Assert.Contains("game.showIngameHelp 0", saved);
+            string hudCon = File.ReadAllText(Path.Combine(Launcher.ModDir, "fh2settings", "hud.con"));
+            Assert.Contains("v_show_crosshair = 0", hudCon);
+            Assert.Contains("v_hud_hotkey = 116", hudCon);
+        }
+
+        [Fact]
+        public void OptionsRefuseWrongValuesAndAskBeforeDroppingChanges()
+        {
+            Launcher.Prepare();
+            var ui = new Ui();
+            int step = 0;
+
+            Launcher.Run(ui, form =>
+            {
+                if (form is MainForm)
+                {
+                    if (step == 0) Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonOptions"));
+                    else form.Close();
+                }
+                else if (form is OptionsForm)
+                {
+                    if (step == 0)
+                    {
+                        Launcher.Page<GameplayPage>(form)["ClanTag"] = "a\"b";
+                        Ui.Click(form, "OK");
+                    }
+                    else if (step == 1)
+                    {
+                        Launcher.Page<GameplayPage>(form)["ClanTag"] = "ab";
+                        Launcher.Page<VideoPage>(form)["WindowedMode"] = true;
+                        Launcher.Page<VideoPage>(form)["WindowWidth"] = "";
+                        Ui.Click(form, "OK");
+                    }
+                    else if (step == 2)
+                    {
+                        Launcher.Page<VideoPage>(form)["WindowWidth"] = "1024";
+                        Launcher.Page<UpdatePage>(form)["LimitUploadSpeed"] = true;
+                        Launcher.Page<UpdatePage>(form)["MaxUploadSpeed"] = 2;
+                        Ui.Click(form, "OK");
+                    }
+                    else if (step == 3)
+                        form.Close();
+                    step++;
+                }
+                else
+                    // The refusals' Close, then Cancel when asked whether to save the changes.
+                    return Ui.Click(form, "Close") || Ui.Click(form, "Don't Save");
+                return true;
+            });
+
+            Assert.Contains(ui.Messages, m => m.Contains("Clan tag should not contain double quotes"));
+            Assert.Contains(ui.Messages, m => m.Contains("width of the window"));
+            Assert.Contains(ui.Messages, m => m.Contains("KB/sec"));
+            Assert.Contains(ui.Messages, m => m.Contains("Do you want to save changes?"));
+            Assert.DoesNotContain("ab", File.ReadAllText(Path.Combine(Launcher.ModDir, "fh2settings", "gameplay.con")));
+        }
+
+        [Fact]
+        public void FirstRunOrAValueOutOfRangeOpensOptionsBeforeTheMainWindow()
+        {
+            Launcher.Prepare(firstRun: true);
+            var ui = new Ui();
+            var firstForms = new System.Collections.Generic.List<string>();
+            Launcher.Run(ui, form =>
+            {
+                firstForms.Add(form.GetType().Name);
+                if (form is MainForm) form.Close();
+                else if (!Ui.Click(form, "Close") && !Ui.Click(form, "Don't Save")) Ui.Click(form, "Cancel");
+                return true;
+            });
+            Assert.True(firstForms.IndexOf("OptionsForm") >= 0 && firstForms.IndexOf("OptionsForm") < firstForms.IndexOf("MainForm"), string.Join(", ", firstForms));
+
+            Launcher.Prepare();
+            string gameplayCon = Path.Combine(Launcher.ModDir, "fh2settings", "gameplay.con");
+            File.WriteAllText(gameplayCon, File.ReadAllText(gameplayCon).Replace("game.botNumber 16", "game.botNumber 999"));
+            ui = new Ui();
+            firstForms.Clear();
+            Launcher.Run(ui, form =>
+            {
+                firstForms.Add(form.GetType().Name);
+                if (form is MainForm) form.Close();
+                else if (!Ui.Click(form, "Close") && !Ui.Click(form, "Don't Save")) Ui.Click(form, "Cancel");
+                return true;
+            });
+            Assert.True(firstForms.IndexOf("OptionsForm") >= 0 && firstForms.IndexOf("OptionsForm") < firstForms.IndexOf("MainForm"), string.Join(", ", firstForms));
+            Assert.Contains(ui.Messages, m => m.Contains("Some gameplay settings had invalid values"));
+        }
+    }
+}
