@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Lays out a stand-in game install in GAME_FOLDER: the game's executables as GameStandIn copies;
-# mods/fh2 with a mod.desc of VERSION, fh2settings/gameplay.con and hud.con, Settings/Controls.con
+# mods/fh2 with a mod.desc of VERSION, fh2settings/gameplay.con, hud.con and the beta server's
+# beta_serversettings.con and beta_maplist.con, Settings/Controls.con
 # and ServerSettings.con, and one level with its info desc; the game's language in Mono's registry
 # (machine-wide, so run it as root); the game's documents folder, where Mono keeps it ($HOME/
 # Battlefield 2), with its default settings and one profile, unless it is there; and the built binaries (the .exe and .dll files of each
@@ -14,12 +15,16 @@ conf=${CONFIGURATION:-Debug}
 standin="$root/stubs/game/bin/$conf/net48/GameStandIn.exe"
 
 mkdir -p "$game/mods/fh2/bin"
+rm -f "$game"/*.cmdline
 for exe in ForgottenHope2.exe fh2_w32ded.exe openfh2_w32ded.exe; do cp "$standin" "$game/$exe"; done
 printf '<?xml version="1.0" encoding="windows-1252"?>\n<mod>\n  <title>FH2</title>\n  <version>%s</version>\n</mod>\n' "$version" > "$game/mods/fh2/mod.desc"
 mod="$game/mods/fh2"
 mkdir -p "$mod/fh2settings" "$mod/Settings" "$mod/levels/test_map/info"
 printf 'game.botNumber 16\ngame.botSkill 0.5\ngame.clanTag ""\ngame.showIngameHelp 1\ngame.skipIntroMovieCounter -1\nrenderer.drawNameTags 1\nrenderer.drawFps 0\ngame.lockFps 0\nvideo.vSync 0\nvideo.aspectRatio "4:3"\nvideo.windowedMode 0\nvideo.fullscreenBorderless 0\nvideo.windowWidth 1024\nvideo.windowHeight 768\n' > "$mod/fh2settings/gameplay.con"
 printf 'v_show_minimap = 1\nv_show_tickets = 0\nv_show_tickets_bar = 1\nv_show_crosshair = 1\nv_hud_hotkey = 0\n' > "$mod/fh2settings/hud.con"
+# The beta build's quick settings keep the dedicated server's settings and map list here.
+: > "$mod/fh2settings/beta_serversettings.con"
+: > "$mod/fh2settings/beta_maplist.con"
 printf 'ControlMap.create defaultGameControlMap\n' > "$mod/Settings/Controls.con"
 printf 'GameServerSettings.setServerName "FH2 server"\nGameServerSettings.setMaxPlayers 64\n' > "$mod/Settings/ServerSettings.con"
 printf '<map>\n  <name>Test Map</name>\n  <modes>\n    <mode type="gpm_cq"><maptype players="16" /><maptype players="32" /></mode>\n    <mode type="gpm_coop"><maptype players="16" /></mode>\n  </modes>\n</map>\n' > "$mod/levels/test_map/info/test_map.desc"

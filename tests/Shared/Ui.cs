@@ -40,25 +40,30 @@ namespace FH2Tests
             UiThreadWork.Add(() =>
             {
                 var seen = new HashSet<Form>();
-                bool pending = false;
+                Form pending = null;
                 var watch = Stopwatch.StartNew();
                 var timer = new System.Windows.Forms.Timer { Interval = 250 };
                 timer.Tick += (s, e) =>
                 {
                     Form form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
-                    if (form == null || pending) return;
-                    if (seen.Add(form) && form is FH2Common.CustomMessageBoxForm)
-                        Messages.Add(string.Join("\n", AllControls(form).OfType<Label>().Select(l => l.Text)));
                     if (watch.Elapsed.TotalSeconds > timeoutSeconds)
                     {
                         TimedOut = true;
                         foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+                        {
                             open.DialogResult = DialogResult.Abort;
+                            if (!open.Modal) open.Close();
+                        }
                         return;
                     }
+                    // A form that closed before its answer ran drops the answer.
+                    if (pending != null && !pending.IsDisposed && pending.Visible) return;
+                    if (form == null) return;
+                    if (seen.Add(form) && form is FH2Common.CustomMessageBoxForm)
+                        Messages.Add(string.Join("\n", AllControls(form).OfType<Label>().Select(l => l.Text)));
                     // Answered from the form's queue, so a dialog the click opens gets its own ticks.
-                    pending = true;
-                    form.BeginInvoke((Action)(() => { pending = false; script(form); }));
+                    pending = form;
+                    form.BeginInvoke((Action)(() => { pending = null; script(form); }));
                 };
                 timer.Start();
                 try { result = main(); }

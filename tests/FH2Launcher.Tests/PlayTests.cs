@@ -1,0 +1,165 @@
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using FH2Tests;
+using Xunit;
+
+namespace FH2Launcher.Tests
+{
+    public class PlayTests
+    {
+        static string GameplayCon
+        {
+            get { return Path.Combine(Launcher.ModDir, "fh2settings", "gameplay.con"); }
+        }
+
+        /// <summary>The command line the game stand-in recorded, once it has started.</summary>
+        static string GameCommandLine()
+        {
+            string record = Path.Combine(Launcher.Game, "ForgottenHope2.cmdline");
+            for (int i = 0; i < 100 && !File.Exists(record); i++) Thread.Sleep(100);
+            return File.Exists(record) ? File.ReadAllText(record).Trim() : null;
+        }
+
+        static int Run(Ui ui, params string[] args)
+        {
+            // The main window, if it opens, is closed; message boxes are closed too.
+            return Launcher.Run(ui, form =>
+            {
+                if (form is MainForm) form.Close();
+                else Ui.Click(form, "Close");
+                return true;
+            }, args);
+        }
+
+        [Fact]
+        public void PlaySavesWhatItKeepsAndStartsTheGameWithTheAccountAndWindowThenCloses()
+        {
+            Launcher.Prepare();
+            Properties.Settings.Default.DefaultPlayerAccountId = "0001";
+            Properties.Settings.Default.Save();
+            File.WriteAllText(GameplayCon, File.ReadAllText(GameplayCon)
+                .Replace("game.skipIntroMovieCounter -1", "game.skipIntroMovieCounter 3")
+                .Replace("video.windowedMode 0", "video.windowedMode 1")
+                .Replace("video.windowWidth 1024", "video.windowWidth 800")
+                .Replace("video.windowHeight 768", "video.windowHeight 600"));
+            var ui = new Ui();
+            bool played = false;
+
+            int exitCode = Launcher.Run(ui, form =>
+            {
+                if (form is MainForm && !played)
+                {
+                    played = true;
+                    Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonPlay"));
+                }
+                return true;
+            });
+
+            Assert.Equal(0, exitCode);
+            Assert.Empty(ui.Messages);
+            Assert.Equal("+menu 1 +fullscreen 0 +szx 800 +szy 600 +modPath mods/fh2 +playerName Player", GameCommandLine());
+            Assert.Contains("game.skipIntroMovieCounter 2", File.ReadAllText(GameplayCon));
+
+            // Without the game the error is reported and the launcher stays.
+            Launcher.Prepare();
+            ui = new Ui();
+            bool stayed = false;
+            played = false;
+            Launcher.Run(ui, form =>
+            {
+                if (form is MainForm && !played)
+                {
+                    played = true;
+                    File.Delete(Path.Combine(Launcher.Game, "ForgottenHope2.exe"));
+                    Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonPlay"));
+                }
+                else if (form is MainForm)
+                {
+                    stayed = true;
+                    form.Close();
+                }
+                else
+                    Ui.Click(form, "Close");
+                return true;
+            });
+            Assert.True(stayed);
+            Assert.Contains(ui.Messages, m => m.Contains("An error occurred while launching ForgottenHope2.exe"));
+        }
+
+        [Fact]
+        public void AServerAddressOnTheCommandLineIsResolvedAndPlayed()
+        {
+            Launcher.Prepare();
+            var ui = new Ui();
+            Assert.Equal(0, Run(ui, "fh2://localhost"));
+            Assert.Empty(ui.Messages);
+            Assert.EndsWith("+joinServer 127.0.0.1 +port 16567", GameCommandLine());
+
+            Launcher.Prepare();
+            ui = new Ui();
+            Run(ui, "fh2://no-such-host.invalid:1234");
+            Assert.Null(GameCommandLine());
+            Assert.Contains(ui.Messages, m => m.Contains("\"no-such-host.invalid\" is not a valid server address."));
+        }
+    
+        [Fact]
+        public void BetaQuickSettingsRunADedicatedServerAndJoinItWithExtraClients()
+        {
+            if (!FH2Common.BetaTest.IsBeta) return;
+            Launcher.Prepare();
+            var settings = Properties.Settings.Default;
+            settings.BetaQsEnable = settings.BetaQsCreateLocal = settings.BetaQsRunDedi = true;
+            settings.BetaQsGameMode = (int)GameModes.Conquest;
+            settings.BetaQsMapName = "test_map";
+            settings.BetaQsMapSize = 16;
+            settings.Save();
+            var ui = new Ui();
+            bool played = false;
+            try
+            {
+                Launcher.Run(ui, form =>
+                {
+                    if (form is MainForm && !played)
+                    {
+                        played = true;
+                        var panel = Launcher.Field<BetaQuickSettings>(form, "betaQuickSettings");
+                        Launcher.Field<Button>(panel, "addInstanceButton").PerformClick();
+                        Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonPlay"));
+                    }
+                    else
+                        Ui.Click(form, "Close");
+                    return true;
+                });
+
+                Assert.Empty(ui.Messages);
+                string game = GameCommandLine();
+                Assert.Contains("+joinServer 127.0.0.1", game);
+                for (int i = 0; i < 100 && File.ReadAllLines(Path.Combine(Launcher.Game, "ForgottenHope2.cmdline")).Length < 2; i++) Thread.Sleep(100);
+                Assert.Contains("+multi 1", File.ReadAllText(Path.Combine(Launcher.Game, "ForgottenHope2.cmdline")));
+                string serverRecord = Path.Combine(Launcher.Game, "fh2_w32ded.cmdline");
+                for (int i = 0; i < 100 && !File.Exists(serverRecord); i++) Thread.Sleep(100);
+                string server = File.ReadAllText(serverRecord);
+                Assert.Contains("+config", server);
+                Assert.Contains("beta_serversettings.con", server);
+                Assert.Contains("+mapList", server);
+                Assert.Contains("test_map", File.ReadAllText(Path.Combine(Launcher.ModDir, "fh2settings", "beta_maplist.con")));
+            }
+            finally
+            {
+                System.Diagnostics.Process.Start("pkill", "-f fh2_w32ded.exe").WaitForExit();
+            }
+        }
+
+        [Fact]
+        public void TheLauncherRestartedForALanguageWritesWhatTheGameReads()
+        {
+            Launcher.Prepare();
+            var ui = new Ui();
+            Run(ui, "--set-language", "German");
+            const string gameKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Electronic Arts\EA Games\Battlefield 2";
+            Assert.Equal("german", Microsoft.Win32.Registry.GetValue(gameKey, "Language", null));
+            Assert.Equal("de", Microsoft.Win32.Registry.GetValue(gameKey, "Locale", null));
+        }
+    }
+}
