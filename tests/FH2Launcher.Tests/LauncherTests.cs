@@ -151,34 +151,32 @@ namespace FH2Launcher.Tests
             Assert.DoesNotContain("ab", File.ReadAllText(Path.Combine(Launcher.ModDir, "fh2settings", "gameplay.con")));
         }
 
+        /// <summary>Starts the launcher, closes what opens, and checks that Options came before the main window.</summary>
+        static Ui StartAndSeeOptionsFirst()
+        {
+            var ui = new Ui();
+            var forms = new System.Collections.Generic.List<string>();
+            Launcher.Run(ui, form =>
+            {
+                forms.Add(form.GetType().Name);
+                if (form is MainForm) form.Close();
+                else if (!Ui.Click(form, "Close") && !Ui.Click(form, "Don't Save")) Ui.Click(form, "Cancel");
+                return true;
+            });
+            Assert.True(forms.IndexOf("OptionsForm") >= 0 && forms.IndexOf("OptionsForm") < forms.IndexOf("MainForm"), string.Join(", ", forms));
+            return ui;
+        }
+
         [Fact]
         public void FirstRunOrAValueOutOfRangeOpensOptionsBeforeTheMainWindow()
         {
             Launcher.Prepare(firstRun: true);
-            var ui = new Ui();
-            var firstForms = new System.Collections.Generic.List<string>();
-            Launcher.Run(ui, form =>
-            {
-                firstForms.Add(form.GetType().Name);
-                if (form is MainForm) form.Close();
-                else if (!Ui.Click(form, "Close") && !Ui.Click(form, "Don't Save")) Ui.Click(form, "Cancel");
-                return true;
-            });
-            Assert.True(firstForms.IndexOf("OptionsForm") >= 0 && firstForms.IndexOf("OptionsForm") < firstForms.IndexOf("MainForm"), string.Join(", ", firstForms));
+            StartAndSeeOptionsFirst();
 
             Launcher.Prepare();
             string gameplayCon = Path.Combine(Launcher.ModDir, "fh2settings", "gameplay.con");
             File.WriteAllText(gameplayCon, File.ReadAllText(gameplayCon).Replace("game.botNumber 16", "game.botNumber 999"));
-            ui = new Ui();
-            firstForms.Clear();
-            Launcher.Run(ui, form =>
-            {
-                firstForms.Add(form.GetType().Name);
-                if (form is MainForm) form.Close();
-                else if (!Ui.Click(form, "Close") && !Ui.Click(form, "Don't Save")) Ui.Click(form, "Cancel");
-                return true;
-            });
-            Assert.True(firstForms.IndexOf("OptionsForm") >= 0 && firstForms.IndexOf("OptionsForm") < firstForms.IndexOf("MainForm"), string.Join(", ", firstForms));
+            Ui ui = StartAndSeeOptionsFirst();
             Assert.Contains(ui.Messages, m => m.Contains("Some gameplay settings had invalid values"));
         }
     }
