@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts the server stand-ins on this machine; run as root. The https web server (webserver.py)
-# serves $FH2_WWW (default /tmp/fh2-www) for every host name the code names, which /etc/hosts
+# serves $FH2_WWW (default /tmp/fh2-www) for every host name the code names (the server list
+# service's list is its fh2/serverlist.txt), which /etc/hosts
 # points at 127.0.0.1, with a certificate from a local CA that Mono trusts. Beta logins it
 # accepts are the "login:password" lines of $FH2_STUBS/beta-logins (default /tmp/fh2-stubs).
 # Used by .ci/run, the README and the tests; running it again restarts the servers.
@@ -8,19 +9,21 @@ set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
 state=${FH2_STUBS:-/tmp/fh2-stubs}
 www=${FH2_WWW:-/tmp/fh2-www}
-hosts="mirror1.example mirror2.example proxy.example beta.example dl.community.example dl.mappack.example"
+hosts="mirror1.example mirror2.example proxy.example beta.example dl.community.example dl.mappack.example master.gamespy.example"
 mkdir -p "$state" "$www"
 touch "$state/beta-logins"
 
-if [ ! -f "$state/server.pem" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=FH2 stand-in CA" -keyout "$state/ca.key" -out "$state/ca.pem" 2>/dev/null
+[ -f "$state/ca.pem" ] || openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=FH2 stand-in CA" -keyout "$state/ca.key" -out "$state/ca.pem" 2>/dev/null
+# The server's certificate is made anew when the host names change.
+if [ "$(cat "$state/hosts" 2>/dev/null)" != "$hosts" ]; then
   openssl req -newkey rsa:2048 -nodes -subj "/CN=FH2 stand-in" -keyout "$state/server.key" -out "$state/server.csr" 2>/dev/null
   echo "subjectAltName=$(echo $hosts | sed 's/\([^ ]*\)/DNS:\1/g; s/ /,/g')" > "$state/ext"
   openssl x509 -req -in "$state/server.csr" -CA "$state/ca.pem" -CAkey "$state/ca.key" -CAcreateserial -days 3650 -extfile "$state/ext" -out "$state/server.pem" 2>/dev/null
+  echo "$hosts" > "$state/hosts"
 fi
 cp "$state/ca.pem" /usr/local/share/ca-certificates/fh2-stand-in-ca.crt
-# With Debian's ca-certificates-mono this also runs Mono's cert-sync.
 update-ca-certificates >/dev/null 2>&1
+cert-sync --quiet "$state/ca.pem" >/dev/null 2>&1 || true  # Mono's own store
 
 sed -i '/# fh2 stand-ins$/d' /etc/hosts
 echo "127.0.0.1 $hosts # fh2 stand-ins" >> /etc/hosts

@@ -1,7 +1,8 @@
 #!/usr/bin/env python3
 """Stand-in for the web servers the programs talk to (ServiceUrls: the update mirrors, the proxy,
 the beta host, the Community Map Pack hosts): one https static file server over a folder, whatever
-the host name. The beta host asks for a beta login (HTTP Basic, checked against a file of
+the host name; the server list service's list is one of its files (fh2/serverlist.txt, a
+"name<TAB>host:port" line a server). The beta host asks for a beta login (HTTP Basic, checked against a file of
 "login:password" lines) for the updater's own files, latestversion.php and the .torrent files.
 
 usage: webserver.py <folder> <certificate.pem> <key.pem> <beta logins file> [port]

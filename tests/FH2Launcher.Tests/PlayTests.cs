@@ -161,5 +161,59 @@ namespace FH2Launcher.Tests
             Assert.Equal("german", Microsoft.Win32.Registry.GetValue(gameKey, "Language", null));
             Assert.Equal("de", Microsoft.Win32.Registry.GetValue(gameKey, "Locale", null));
         }
+
+        /// <summary>Opens the server list on the main window and hands it to look, once it has read.</summary>
+        static void WithServerList(Ui ui, System.Func<UcServerView, bool> look)
+        {
+            bool opened = false, done = false;
+            Launcher.Run(ui, form =>
+            {
+                if (!(form is MainForm))
+                    return Ui.Click(form, "Close");
+                if (!opened)
+                {
+                    opened = true;
+                    Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonServers"));
+                }
+                else if (done)
+                    form.Close();
+                else
+                    done = look(Launcher.Field<UcServerView>(form, "ucServerView"));
+                return true;
+            });
+        }
+
+        [Fact]
+        public void TheServerListShowsWhatTheListServiceHoldsAndJoinsTheChosenServer()
+        {
+            Launcher.Prepare();
+            const string list = "/tmp/fh2-www/fh2/serverlist.txt";
+            Directory.CreateDirectory(Path.GetDirectoryName(list));
+            File.WriteAllText(list, "Test server\t127.0.0.1:16570\n");
+            var ui = new Ui();
+            int shown = 0;
+            WithServerList(ui, view =>
+            {
+                var servers = Launcher.Field<ListView>(view, "ListServers");
+                if (servers.Items.Count == 0) return false;
+                shown = servers.Items.Count;
+                servers.Items[0].Selected = true;
+                Ui.Click(view.FindForm(), "Join");
+                return true;
+            });
+            Assert.Equal(1, shown);
+            Assert.EndsWith("+joinServer 127.0.0.1 +port 16570", GameCommandLine());
+
+            // Without the list the view says so.
+            File.Delete(list);
+            Launcher.Prepare();
+            string status = null;
+            WithServerList(new Ui(), view =>
+            {
+                status = Launcher.Field<Label>(view, "LabelStatus").Text;
+                return status.StartsWith("The server list could not be read");
+            });
+            Assert.StartsWith("The server list could not be read", status);
+        }
     }
 }
