@@ -22,10 +22,13 @@ namespace FH2Launcher.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Stubs.NewFolder());
         }
 
-        /// <summary>Lays the game install out anew and sets the settings a user would have.</summary>
+        /// <summary>
+        /// Lays the game install out anew, with the updater the solution built beside the
+        /// launcher, and sets the settings a user would have.
+        /// </summary>
         public static void Prepare(bool firstRun = false)
         {
-            Stubs.Script("stubs/game/make-game.sh", Game, "2.6.100", "none");
+            Stubs.Script("stubs/game/make-game.sh", Game, "2.6.100", Path.Combine(Stubs.RepoRoot, "001_FH2Updater", "bin", Stubs.Configuration, "net48"));
             Properties.Settings.Default.Reset();
             Properties.Settings.Default.FirstRun = firstRun;
             // After the first run the account chosen is kept; "*" is the dummy account, no login.

@@ -179,5 +179,42 @@ namespace FH2Launcher.Tests
             Ui ui = StartAndSeeOptionsFirst();
             Assert.Contains(ui.Messages, m => m.Contains("Some gameplay settings had invalid values"));
         }
+
+        [Fact]
+        public void SavingAnOnlineAccountChecksItsPasswordWithTheLoginService()
+        {
+            Launcher.Prepare();
+            File.WriteAllText("/tmp/fh2-stubs/gamespy-logins", "gamer:goodpass\n");
+            string profile = Path.Combine(FH2Common.PathHelper.FhAppDataPath, "Profiles", "0002");
+            Directory.CreateDirectory(profile);
+            foreach (string con in new[] { "Audio.con", "General.con", "Video.con" })
+                File.Copy(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "Battlefield 2", con), Path.Combine(profile, con), true);
+            File.WriteAllText(Path.Combine(profile, "Profile.con"), "LocalProfile.setName \"gamer\"\nLocalProfile.setNick \"gamer\"\nLocalProfile.setGamespyNick \"gamer\"\n");
+            var ui = new Ui();
+            int tries = 0;
+
+            Launcher.Run(ui, form =>
+            {
+                if (form is MainForm)
+                {
+                    if (tries == 0) Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonOptions"));
+                    else form.Close();
+                }
+                else if (form is OptionsForm)
+                {
+                    PageBase gameplay = Launcher.Page<GameplayPage>(form);
+                    gameplay["PlayerName"] = Configs.PlayerAccount.Accounts.First(a => a.Id == "0002");
+                    gameplay["PlayerPassword"] = tries++ == 0 ? "badpass" : "goodpass";
+                    Ui.Click(form, "OK");
+                }
+                else
+                    return Ui.Click(form, "Close") || Ui.Click(form, "No") || Ui.Click(form, "Later");
+                return true;
+            });
+
+            Assert.Equal(2, tries);
+            Assert.Contains(ui.Messages, m => m.Contains("was refused") && m.Contains("The password provided is incorrect."));
+            Assert.Equal("0002", Properties.Settings.Default.DefaultPlayerAccountId);
+        }
     }
 }
