@@ -62,5 +62,43 @@ namespace FH2Launcher.Tests
                 System.Diagnostics.Process.Start("pkill", "-f FH2Updater.exe").WaitForExit();
             }
         }
+
+        [Fact]
+        public void CommunityMapPackChecksInstallTheToolAndRunItForWhatIsOutOfDate()
+        {
+            Launcher.Prepare();
+            var settings = Properties.Settings.Default;
+            settings.CMPEnable = true;
+            settings.CMPUpdaterVersion = settings.CMPMinimodVersion = settings.CMPSPVersion = "1";
+            settings.Save();
+            // The map pack server: its versions, and its updater tool, here a stand-in that
+            // records that it ran.
+            string www = "/tmp/fh2-www/updater";
+            Directory.CreateDirectory(Path.Combine(www, "mod_t"));
+            Directory.CreateDirectory(Path.Combine(www, "tournament"));
+            File.WriteAllText(Path.Combine(www, "mod_t", "version.txt"), "2\n");
+            File.WriteAllText(Path.Combine(www, "mod_t", "minimodversion.txt"), "2\n");
+            File.WriteAllText(Path.Combine(www, "mod_t", "spversion.txt"), "1\n");
+            File.Copy(Path.Combine(Stubs.Binaries, "GameStandIn.exe"), Path.Combine(www, "tournament", "fh2-community-updater.exe"), true);
+            string ran = Path.Combine(Stubs.Binaries, "fh2-community-updater.cmdline");
+            File.Delete(ran);
+            File.Delete(Path.Combine(Stubs.Binaries, "fh2-community-updater.exe"));
+
+            var ui = new Ui();
+            Launcher.Run(ui, form =>
+            {
+                if (form is MainForm) form.Close();
+                else Ui.Click(form, "Close");
+                return true;
+            });
+
+            Assert.Contains(ui.Messages, m => m.Contains("Community Map Pack Updater was successfully updated!"));
+            Assert.Contains(ui.Messages, m => m.Contains("out of date") && m.Contains("CMP Minimod") && !m.Contains("CMP Singleplayer Maps"));
+            for (int i = 0; i < 100 && !File.Exists(ran); i++) Thread.Sleep(100);
+            Assert.True(File.Exists(ran));
+            settings.Reload();
+            Assert.Equal("2", settings.CMPUpdaterVersion);
+            Assert.Equal("2", settings.CMPMinimodVersion);
+        }
     }
 }

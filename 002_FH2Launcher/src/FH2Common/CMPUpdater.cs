@@ -190,10 +190,11 @@ namespace FH2Common
         /** launches the updater separately */
         public void RunUpdater()
         {
-            // run the updater in the background             
-            if (File.Exists(cmptool))
+            // run the updater in the background, from bin where RepairOrInstallUpdater puts it
+            string cmptoolPath = Path.Combine(PathHelper.FhBinDirPath, cmptool);
+            if (File.Exists(cmptoolPath))
             {
-                ProcessStartInfo startInfo = new ProcessStartInfo(cmptool);
+                ProcessStartInfo startInfo = new ProcessStartInfo(cmptoolPath);
                 Process myProcess = new Process
                 {
                     StartInfo = startInfo
