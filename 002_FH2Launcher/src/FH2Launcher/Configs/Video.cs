@@ -217,15 +217,8 @@ namespace FH2Launcher.Configs
 			// Quality settings
 
 			ReadItem(con, OverallQuality);
-			ReadItem(con, TerrainQuality);
-			ReadItem(con, GeometryQuality);
-			ReadItem(con, LightingQuality);
-			ReadItem(con, DynamicLighting);
-			ReadItem(con, DynamicShadows);
-			ReadItem(con, EffectsQuality);
-			ReadItem(con, TextureQuality);
-			ReadItem(con, TextureFiltering);
-			ReadItem(con, AntiAliasing);
+			foreach (ConValueContainer item in SchemeItems)
+				ReadItem(con, item);
 
 			bool changed = false;
 			ViewDistanceScale = ConfigHelper.GetPercentConOption(con, "VideoSettings.setViewDistanceScale", VIEW_DISTANCE_MAX, VIEW_DISTANCE_MIN, VIEW_DISTANCE_MAX, ref changed);
@@ -261,15 +254,8 @@ namespace FH2Launcher.Configs
 
 			con.SetStrOption("VideoSettings.setResolution", String.Format("{0}x{1}@{2}Hz", DisplayMode.Width, DisplayMode.Height, DisplayMode.RefreshRate));
 
-			TerrainQuality.WriteToCon(con);
-			GeometryQuality.WriteToCon(con);
-			LightingQuality.WriteToCon(con);
-			DynamicLighting.WriteToCon(con);
-			DynamicShadows.WriteToCon(con);
-			EffectsQuality.WriteToCon(con);
-			TextureQuality.WriteToCon(con);
-			TextureFiltering.WriteToCon(con);
-			AntiAliasing.WriteToCon(con);
+			foreach (ConValueContainer item in SchemeItems)
+				item.WriteToCon(con);
 			ConfigHelper.SetPercentConOption(con, "VideoSettings.setViewDistanceScale", ViewDistanceScale);
 
 			// The page never pushes the overall item itself, so the scheme is worked out from the
@@ -355,7 +341,8 @@ namespace FH2Launcher.Configs
 			ViewDistanceScale = GetSchemeViewDistance(scheme);
 		}
 
-		// The items a scheme sets, in the order of the value arrays below.
+		// Every quality item but the overall one: what a scheme sets, in the order of the value
+		// arrays below.
 		private static ConValueContainer[] SchemeItems
 		{
 			get
