@@ -1,4 +1,6 @@
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using FH2Launcher.Options;
@@ -63,6 +65,192 @@ namespace FH2Launcher.Tests
             }
         }
 
+        /// <summary>The arguments of the updater the launcher started, which is then stopped.</summary>
+        static string StartedUpdater()
+        {
+            for (int i = 0; i < 300; i++, Thread.Sleep(100))
+            {
+                var psi = new ProcessStartInfo("pgrep", "-af \"FH2Updater.exe --update\"") { UseShellExecute = false, RedirectStandardOutput = true };
+                using (Process pgrep = Process.Start(psi))
+                {
+                    string found = pgrep.StandardOutput.ReadToEnd();
+                    pgrep.WaitForExit();
+                    if (!found.Contains("--update")) continue;
+                    Process.Start("pkill", "-f FH2Updater.exe").WaitForExit();
+                    return found.Substring(found.IndexOf("--update")).Split('\n')[0];
+                }
+            }
+            return "";
+        }
+
+        static void OpenUpdatePage(Form form, string button)
+        {
+            if (form is MainForm) Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonOptions"));
+            else if (form is OptionsForm)
+            {
+                Launcher.Field<ListBox>(form, "ListBoxPages").SelectedItem = Launcher.Page<UpdatePage>(form);
+                Ui.Click(form, button);
+            }
+        }
+
+        [Fact]
+        public void RepairAndTheOffersForABrokenInstallHandTheServerVersionToTheUpdater()
+        {
+            Stubs.Script("stubs/servers/publish.sh", "2.6.100");
+            string updaterArgs = "--update " + Launcher.Game + " 2.6.100 50 0";
+
+            // Options' Repair: the server's version whatever the installed one, and the launcher ends.
+            Launcher.Prepare();
+            var ui = new Ui();
+            Assert.Equal(0, Launcher.Run(ui, form => { OpenUpdatePage(form, "Repair"); return true; }));
+            Assert.StartsWith(updaterArgs, StartedUpdater());
+
+            // At start: a corrupted mod.desc offers a repair, a missing game a download.
+            Launcher.Prepare();
+            File.WriteAllText(Path.Combine(Launcher.ModDir, "mod.desc"), "<mod></mod>");
+            ui = new Ui();
+            Launcher.Run(ui, form => Ui.Click(form, "Repair"));
+            Assert.Contains(ui.Messages, m => m.Contains("the local installation of FH2 is corrupted"));
+            Assert.StartsWith(updaterArgs, StartedUpdater());
+
+            Launcher.Prepare();
+            File.Delete(Path.Combine(Launcher.Game, "ForgottenHope2.exe"));
+            ui = new Ui();
+            Launcher.Run(ui, form => Ui.Click(form, "Download"));
+            Assert.Contains(ui.Messages, m => m.Contains("FH2 is not installed in " + Launcher.Game));
+            Assert.StartsWith(updaterArgs, StartedUpdater());
+
+            // An unfinished update (files but no mod.desc) declined: the launcher goes on to its main window.
+            Launcher.Prepare();
+            File.WriteAllText(Path.Combine(Launcher.ModDir, "client.zip"), "");
+            File.Delete(Path.Combine(Launcher.ModDir, "mod.desc"));
+            ui = new Ui();
+            bool mainWindow = false;
+            Launcher.Run(ui, form =>
+            {
+                if (form is MainForm) { mainWindow = true; form.Close(); }
+                else Ui.Click(form, "Cancel");
+                return true;
+            });
+            Assert.Contains(ui.Messages, m => m.Contains("The previous update or repair has not been finished."));
+            Assert.True(mainWindow);
+        }
+
+        [Fact]
+        public void AFailedOrSkippedCheckIsReportedAndTheLauncherGoesOn()
+        {
+            Launcher.Prepare();
+            Properties.Settings.Default.CheckForUpdatesOnStartup = true;
+            Properties.Settings.Default.Save();
+            string[] versionFiles = { "/tmp/fh2-www/fh2share/latestversion.php", "/tmp/fh2-www/torrents/latestversion.php" };
+            Stubs.Script("stubs/servers/publish.sh", "2.6.100");
+            foreach (string file in versionFiles) File.Delete(file);
+
+            // No version at start: a warning to ignore; a malformed one from Options: an error to close.
+            var ui = new Ui();
+            int step = 0;
+            Launcher.Run(ui, form =>
+            {
+                if (form is MainForm)
+                {
+                    if (step++ > 0) { form.Close(); return true; }
+                    foreach (string file in versionFiles) File.WriteAllText(file, "2.6\n");
+                    OpenUpdatePage(form, null);
+                }
+                else if (form is OptionsForm)
+                    OpenUpdatePage(form, ui.Messages.Count < 2 ? "Check for updates" : "Cancel");
+                else
+                    Ui.Click(form, ui.Messages.Count < 2 ? "Ignore" : "Close");
+                return true;
+            });
+            Assert.Equal(2, ui.Messages.Count);
+            Assert.Contains("checking for updates", ui.Messages[0]);
+            Assert.Contains("The version number received from the update server is invalid:\n2.6", ui.Messages[1]);
+
+            // A check that does not answer is skipped at start.
+            ui = new Ui();
+            bool mainWindow = false;
+            Stubs.Unanswered(() => Launcher.Run(ui, form =>
+            {
+                if (form is MainForm) { mainWindow = true; form.Close(); }
+                else Ui.Click(form, "Skip");
+                return true;
+            }), versionFiles);
+            Assert.True(mainWindow);
+            Assert.Empty(ui.Messages);
+        }
+
+        [Fact]
+        public void ARefusedBetaLoginIsReportedAndOptionsVerifyTheChangedOne()
+        {
+            if (!FH2Common.BetaTest.IsBeta) return;
+            Launcher.Prepare();
+            Configs.Update.SetBetaAccount(Stubs.BetaLogin, "wrong");
+            Properties.Settings.Default.CheckForUpdatesOnStartup = true;
+            Properties.Settings.Default.Save();
+            Stubs.Script("stubs/servers/publish.sh", "2.6.100");
+            var ui = new Ui();
+            var passwords = new System.Collections.Generic.Queue<string>(new[] { "still wrong", Stubs.BetaPassword });
+            bool mainWindow = false;
+            Launcher.Run(ui, form =>
+            {
+                if (form is MainForm) { mainWindow = true; form.Close(); }
+                else if (form is OptionsForm)
+                {
+                    Launcher.Page<UpdatePage>(form)["BetaPassword"] = passwords.Dequeue();
+                    Ui.Click(form, "OK");
+                }
+                else
+                    Ui.Click(form, ui.Messages.Count < 2 ? "Options" : "Cancel");
+                return true;
+            });
+            // Refused at start, then in Options; the right password is kept and the check goes on.
+            Assert.Equal(2, ui.Messages.Count(m => m.Contains("The beta account's login or password is incorrect.")));
+            Assert.Empty(passwords);
+            Assert.True(mainWindow);
+            Assert.Equal(Stubs.BetaPassword, Configs.Update.BetaPassword);
+        }
+
+        static void ServeMapPackTool()
+        {
+            Directory.CreateDirectory("/tmp/fh2-www/updater/tournament");
+            File.Copy(Path.Combine(Stubs.Binaries, "GameStandIn.exe"), "/tmp/fh2-www/updater/tournament/fh2-community-updater.exe", true);
+        }
+
+        [Fact]
+        public void OptionsInstallRunAndRemoveTheCommunityMapPackTool()
+        {
+            Launcher.Prepare();
+            ServeMapPackTool();
+            string tool = Path.Combine(Stubs.Binaries, "fh2-community-updater.exe");
+            string ran = Path.Combine(Stubs.Binaries, "fh2-community-updater.cmdline");
+            File.Delete(tool);
+            File.Delete(ran);
+            var buttons = new System.Collections.Generic.Queue<string>(new[] { "Install / Repair Community Map Pack Updater", "Run Community Map Pack Updater", "Remove Community Map Pack Updater", "OK" });
+            var ui = new Ui();
+            Launcher.Run(ui, form =>
+            {
+                if (form is MainForm)
+                {
+                    if (buttons.Count > 0) Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonOptions"));
+                    else form.Close();
+                }
+                else if (form is OptionsForm)
+                {
+                    Launcher.Field<ListBox>(form, "ListBoxPages").SelectedItem = Launcher.Page<GameplayPage>(form);
+                    if (buttons.Peek() == "Remove Community Map Pack Updater")
+                        for (int i = 0; i < 100 && !File.Exists(ran); i++) Thread.Sleep(100);
+                    Ui.Click(form, buttons.Dequeue());
+                }
+                else
+                    Ui.Click(form, "Close");
+                return true;
+            });
+            Assert.Equal(new[] { "Community Map Pack Updater was successfully updated!", "Community Map Pack Updater was successfully removed!" }, ui.Messages);
+            Assert.True(File.Exists(ran));
+            Assert.False(File.Exists(tool));
+        }
+
         [Fact]
         public void CommunityMapPackChecksInstallTheToolAndRunItForWhatIsOutOfDate()
         {
@@ -75,11 +263,10 @@ namespace FH2Launcher.Tests
             // records that it ran.
             string www = "/tmp/fh2-www/updater";
             Directory.CreateDirectory(Path.Combine(www, "mod_t"));
-            Directory.CreateDirectory(Path.Combine(www, "tournament"));
             File.WriteAllText(Path.Combine(www, "mod_t", "version.txt"), "2\n");
             File.WriteAllText(Path.Combine(www, "mod_t", "minimodversion.txt"), "2\n");
             File.WriteAllText(Path.Combine(www, "mod_t", "spversion.txt"), "1\n");
-            File.Copy(Path.Combine(Stubs.Binaries, "GameStandIn.exe"), Path.Combine(www, "tournament", "fh2-community-updater.exe"), true);
+            ServeMapPackTool();
             string ran = Path.Combine(Stubs.Binaries, "fh2-community-updater.cmdline");
             File.Delete(ran);
             File.Delete(Path.Combine(Stubs.Binaries, "fh2-community-updater.exe"));

@@ -68,10 +68,11 @@ namespace FH2Updater.Tests
         public void StopAsksFirstAndEndsWithoutStartingTheLauncher()
         {
             string game = Stubs.MakeGame("2.6.100");
-            Stubs.Script("stubs/servers/publish.sh", "2.6.102");
             var ui = new Ui();
-            // Stop in the main window, then Stop again to confirm.
-            int exitCode = RunUpdater(ui, form => Ui.Click(form, "Stop"), UpdateArgs(game, "2.6.102", BetaLogin));
+            int exitCode = 0;
+            // Stop in the main window while the torrent is on its way, then Stop again to confirm.
+            Stubs.Unanswered(() => exitCode = RunUpdater(ui, form => Ui.Click(form, "Stop"), UpdateArgs(game, "2.6.102", BetaLogin)),
+                "/tmp/fh2-www/fh2share/2.6.102.torrent", "/tmp/fh2-www/torrents/2.6.102.torrent");
 
             Assert.Equal(1, exitCode);
             Assert.Contains(ui.Messages, m => m.Contains("Do you want to stop the updating process?"));

@@ -85,6 +85,29 @@ namespace FH2Tests
             return "<mod><version>" + version + "</version></mod>";
         }
 
+        /// <summary>
+        /// Runs while these files of the web server stand-in never come: named pipes, which the
+        /// server waits on until they are opened here afterwards.
+        /// </summary>
+        public static void Unanswered(Action run, params string[] files)
+        {
+            foreach (string file in files)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.Delete(file);
+                Process.Start("mkfifo", "\"" + file + "\"").WaitForExit();
+            }
+            try { run(); }
+            finally
+            {
+                foreach (string file in files)
+                {
+                    new FileStream(file, FileMode.Open, FileAccess.ReadWrite).Dispose();
+                    File.Delete(file);
+                }
+            }
+        }
+
         /// <summary>Clears the cached static strings of a class, such as PathHelper's paths.</summary>
         public static void ResetStatics(Type type)
         {
