@@ -22,21 +22,9 @@ namespace FH2Launcher.Tests
             int step = 0;
             Launcher.Run(ui, form =>
             {
-                if (form is MainForm)
-                {
-                    if (step++ == 0) Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonOptions"));
-                    else form.Close();
-                }
-                else if (form is OptionsForm)
-                {
-                    if (ui.Messages.Count == 0)
-                    {
-                        Launcher.Field<ListBox>(form, "ListBoxPages").SelectedItem = Launcher.Page<UpdatePage>(form);
-                        Ui.Click(form, "Check for updates");
-                    }
-                    else
-                        Ui.Click(form, "Cancel");
-                }
+                if (form is MainForm && step++ > 0) form.Close();
+                else if (form is MainForm || form is OptionsForm)
+                    OpenUpdatePage(form, ui.Messages.Count == 0 ? "Check for updates" : "Cancel");
                 else
                     Ui.Click(form, "Close");
                 return true;
