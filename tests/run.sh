@@ -12,7 +12,7 @@ for conf in Debug Beta; do
   dotnet build FH2.slnx -c "$conf" -nologo -v q || exit 1
   for dll in tests/*/bin/"$conf"/net48/*.Tests.dll tests/*/game/"$conf"/mods/fh2/bin/*.Tests.dll; do
     echo "== $dll"
-    xvfb-run -a mono "$runner" "$dll" -parallel none 2>&1 | tee -a "$log"
+    timeout 1200 xvfb-run -a mono "$runner" "$dll" -parallel none 2>&1 | tee -a "$log"
     [ "${PIPESTATUS[0]}" -eq 0 ] || status=1
   done
 done

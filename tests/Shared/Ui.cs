@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -30,6 +31,12 @@ namespace FH2Tests
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
+            // Mono aborts every thread of the test domain when it unloads. Its timer thread, if
+            // aborted while it sorts the timers, dies of another exception, on which the runner
+            // exits and hangs in the unload. The timers' own lock, held from then on, keeps that
+            // thread out of the sort.
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => Monitor.Enter(typeof(System.Threading.Timer)
+                .GetNestedType("Scheduler", BindingFlags.NonPublic).GetProperty("Instance").GetValue(null));
         }
 
         public T Run<T>(Func<T> main, Func<Form, bool> script, int timeoutSeconds = 90)
