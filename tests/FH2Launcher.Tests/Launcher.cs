@@ -44,6 +44,17 @@ namespace FH2Launcher.Tests
             return ui.Run(() => (int)main.Invoke(null, new object[] { args }), script);
         }
 
+        /// <summary>Runs the launcher; the main window, if it opens, is closed, and message boxes too.</summary>
+        public static int RunClosingWhatOpens(Ui ui, params string[] args)
+        {
+            return Run(ui, form =>
+            {
+                if (form is MainForm) form.Close();
+                else Ui.Click(form, "Close");
+                return true;
+            }, args);
+        }
+
         /// <summary>A press and release of the left mouse button at a point of the control.</summary>
         public static void Press(Control control, int x = 5, int y = 5)
         {

@@ -17,19 +17,7 @@ namespace FH2Launcher.Tests
         static string GameCommandLine()
         {
             string record = Path.Combine(Launcher.Game, "ForgottenHope2.cmdline");
-            for (int i = 0; i < 100 && !File.Exists(record); i++) Thread.Sleep(100);
-            return File.Exists(record) ? File.ReadAllText(record).Trim() : null;
-        }
-
-        static int Run(Ui ui, params string[] args)
-        {
-            // The main window, if it opens, is closed; message boxes are closed too.
-            return Launcher.Run(ui, form =>
-            {
-                if (form is MainForm) form.Close();
-                else Ui.Click(form, "Close");
-                return true;
-            }, args);
+            return Stubs.WaitForFile(record) ? File.ReadAllText(record).Trim() : null;
         }
 
         [Fact]
@@ -92,13 +80,13 @@ namespace FH2Launcher.Tests
         {
             Launcher.Prepare();
             var ui = new Ui();
-            Assert.Equal(0, Run(ui, "fh2://localhost"));
+            Assert.Equal(0, Launcher.RunClosingWhatOpens(ui, "fh2://localhost"));
             Assert.Empty(ui.Messages);
             Assert.EndsWith("+joinServer 127.0.0.1 +port 16567", GameCommandLine());
 
             Launcher.Prepare();
             ui = new Ui();
-            Run(ui, "fh2://no-such-host.invalid:1234");
+            Launcher.RunClosingWhatOpens(ui, "fh2://no-such-host.invalid:1234");
             Assert.Null(GameCommandLine());
             Assert.Contains(ui.Messages, m => m.Contains("\"no-such-host.invalid\" is not a valid server address."));
         }
@@ -138,7 +126,7 @@ namespace FH2Launcher.Tests
                 for (int i = 0; i < 100 && File.ReadAllLines(Path.Combine(Launcher.Game, "ForgottenHope2.cmdline")).Length < 2; i++) Thread.Sleep(100);
                 Assert.Contains("+multi 1", File.ReadAllText(Path.Combine(Launcher.Game, "ForgottenHope2.cmdline")));
                 string serverRecord = Path.Combine(Launcher.Game, "fh2_w32ded.cmdline");
-                for (int i = 0; i < 100 && !File.Exists(serverRecord); i++) Thread.Sleep(100);
+                Stubs.WaitForFile(serverRecord);
                 string server = File.ReadAllText(serverRecord);
                 Assert.Contains("+config", server);
                 Assert.Contains("beta_serversettings.con", server);
@@ -156,7 +144,7 @@ namespace FH2Launcher.Tests
         {
             Launcher.Prepare();
             var ui = new Ui();
-            Run(ui, "--set-language", "German");
+            Launcher.RunClosingWhatOpens(ui, "--set-language", "German");
             const string gameKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Electronic Arts\EA Games\Battlefield 2";
             Assert.Equal("german", Microsoft.Win32.Registry.GetValue(gameKey, "Language", null));
             Assert.Equal("de", Microsoft.Win32.Registry.GetValue(gameKey, "Locale", null));

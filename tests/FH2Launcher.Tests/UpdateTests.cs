@@ -227,7 +227,7 @@ namespace FH2Launcher.Tests
                 {
                     Launcher.Field<ListBox>(form, "ListBoxPages").SelectedItem = Launcher.Page<GameplayPage>(form);
                     if (buttons.Peek() == "Remove Community Map Pack Updater")
-                        for (int i = 0; i < 100 && !File.Exists(ran); i++) Thread.Sleep(100);
+                        Stubs.WaitForFile(ran);
                     Ui.Click(form, buttons.Dequeue());
                 }
                 else
@@ -260,17 +260,11 @@ namespace FH2Launcher.Tests
             File.Delete(Path.Combine(Stubs.Binaries, "fh2-community-updater.exe"));
 
             var ui = new Ui();
-            Launcher.Run(ui, form =>
-            {
-                if (form is MainForm) form.Close();
-                else Ui.Click(form, "Close");
-                return true;
-            });
+            Launcher.RunClosingWhatOpens(ui);
 
             Assert.Contains(ui.Messages, m => m.Contains("Community Map Pack Updater was successfully updated!"));
             Assert.Contains(ui.Messages, m => m.Contains("out of date") && m.Contains("CMP Minimod") && !m.Contains("CMP Singleplayer Maps"));
-            for (int i = 0; i < 100 && !File.Exists(ran); i++) Thread.Sleep(100);
-            Assert.True(File.Exists(ran));
+            Assert.True(Stubs.WaitForFile(ran));
             settings.Reload();
             Assert.Equal("2", settings.CMPUpdaterVersion);
             Assert.Equal("2", settings.CMPMinimodVersion);

@@ -60,7 +60,7 @@ namespace FH2Updater.Tests
             Assert.False(File.Exists(Path.Combine(bin, "mod.desc.pre_update")));
             Assert.False(File.Exists(Path.Combine(bin, "2.6.100.torrent")));
             string record = Path.Combine(bin, "FH2Launcher.cmdline");
-            for (int i = 0; i < 100 && !File.Exists(record); i++) Thread.Sleep(100);
+            Stubs.WaitForFile(record);
             Assert.Equal("fh2://host.example:16567 \"two words\"", File.ReadAllText(record).Trim());
         }
 

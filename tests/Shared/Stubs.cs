@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 
 namespace FH2Tests
 {
@@ -106,6 +107,13 @@ namespace FH2Tests
                     File.Delete(file);
                 }
             }
+        }
+
+        /// <summary>Waits up to ten seconds for a file another process writes; tells whether it came.</summary>
+        public static bool WaitForFile(string path)
+        {
+            for (int i = 0; i < 100 && !File.Exists(path); i++) Thread.Sleep(100);
+            return File.Exists(path);
         }
 
         /// <summary>Clears the cached static strings of a class, such as PathHelper's paths.</summary>
