@@ -12,8 +12,12 @@ for conf in Debug Beta; do
   dotnet build FH2.slnx -c "$conf" -nologo -v q || exit 1
   for dll in tests/*/bin/"$conf"/net48/*.Tests.dll tests/*/game/"$conf"/mods/fh2/bin/*.Tests.dll; do
     echo "== $dll"
-    timeout 1200 xvfb-run -a mono "$runner" "$dll" -parallel none 2>&1 | tee -a "$log"
-    [ "${PIPESTATUS[0]}" -eq 0 ] || status=1
+    timeout 1200 xvfb-run -a mono "$runner" "$dll" -parallel none 2>&1 | tee "$log.run"
+    # A run counts by its summary line. After it, Mono's shutdown aborts the threads that are
+    # left, and an abort that meets its timer thread in the middle of a sort ends the runner
+    # with another exit code although every test passed.
+    grep -q "Total: [0-9]*, Errors: 0, Failed: 0," "$log.run" || status=1
+    cat "$log.run" >> "$log"
   done
 done
 # One closing line over every run: "N passed, N failed".

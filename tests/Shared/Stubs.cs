@@ -109,11 +109,15 @@ namespace FH2Tests
             }
         }
 
-        /// <summary>Waits up to ten seconds for a file another process writes; tells whether it came.</summary>
+        /// <summary>
+        /// Waits up to ten seconds for a file another process writes; tells whether it came. It
+        /// counts once it holds something, as it is made before it is written.
+        /// </summary>
         public static bool WaitForFile(string path)
         {
-            for (int i = 0; i < 100 && !File.Exists(path); i++) Thread.Sleep(100);
-            return File.Exists(path);
+            Func<bool> written = () => File.Exists(path) && new FileInfo(path).Length > 0;
+            for (int i = 0; i < 100 && !written(); i++) Thread.Sleep(100);
+            return written();
         }
 
         /// <summary>Clears the cached static strings of a class, such as PathHelper's paths.</summary>

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -33,10 +32,9 @@ namespace FH2Tests
             thread.Start();
             // Mono aborts every thread of the test domain when it unloads. Its timer thread, if
             // aborted while it sorts the timers, dies of another exception, on which the runner
-            // exits and hangs in the unload. The timers' own lock, held from then on, keeps that
-            // thread out of the sort.
-            AppDomain.CurrentDomain.DomainUnload += (s, e) => Monitor.Enter(typeof(System.Threading.Timer)
-                .GetNestedType("Scheduler", BindingFlags.NonPublic).GetProperty("Instance").GetValue(null));
+            // exits and hangs in the unload. Refused, the unload does not start: the domain stays
+            // until the process ends, and the runner, which ignores the refusal, goes on.
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => { throw new CannotUnloadAppDomainException("kept until the process ends"); };
         }
 
         public T Run<T>(Func<T> main, Func<Form, bool> script, int timeoutSeconds = 90)
@@ -47,6 +45,9 @@ namespace FH2Tests
             UiThreadWork.Add(() =>
             {
                 var seen = new HashSet<Form>();
+                // A form whose answer still runs (a dialog it opened is up, or about to be) is
+                // not answered again.
+                var answering = new HashSet<Form>();
                 Form pending = null;
                 var watch = Stopwatch.StartNew();
                 var timer = new System.Windows.Forms.Timer { Interval = 250 };
@@ -65,12 +66,18 @@ namespace FH2Tests
                     }
                     // A form that closed before its answer ran drops the answer.
                     if (pending != null && !pending.IsDisposed && pending.Visible) return;
-                    if (form == null) return;
+                    if (form == null || answering.Contains(form)) return;
                     if (seen.Add(form) && form is FH2Common.CustomMessageBoxForm)
                         Messages.Add(string.Join("\n", AllControls(form).OfType<Label>().Select(l => l.Text)));
                     // Answered from the form's queue, so a dialog the click opens gets its own ticks.
                     pending = form;
-                    form.BeginInvoke((Action)(() => { pending = null; script(form); }));
+                    form.BeginInvoke((Action)(() =>
+                    {
+                        pending = null;
+                        answering.Add(form);
+                        try { script(form); }
+                        finally { answering.Remove(form); }
+                    }));
                 };
                 timer.Start();
                 try { result = main(); }
