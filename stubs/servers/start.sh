@@ -5,6 +5,7 @@
 # points at 127.0.0.1, with a certificate from a local CA that Mono trusts. Beta logins it
 # accepts are the "login:password" lines of $FH2_STUBS/beta-logins (default /tmp/fh2-stubs). The
 # login service (loginserver.py, port 29900) accepts the "nick:password" lines of gamespy-logins.
+# It publishes version 1 of the Community Map Pack and its updater tool (publish-mappack.sh).
 # Used by .ci/run, the README and the tests; running it again restarts the servers.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
@@ -28,6 +29,8 @@ cert-sync --quiet "$state/ca.pem" >/dev/null 2>&1 || true  # Mono's own store
 
 sed -i '/# fh2 stand-ins$/d' /etc/hosts
 echo "127.0.0.1 $hosts # fh2 stand-ins" >> /etc/hosts
+
+bash "$here/publish-mappack.sh"
 
 for pid in "$state"/*.pid; do [ -f "$pid" ] && { kill "$(cat "$pid")" 2>/dev/null || true; }; done; sleep 0.5
 nohup python3 "$here/webserver.py" "$www" "$state/server.pem" "$state/server.key" "$state/beta-logins" >"$state/webserver.log" 2>&1 &

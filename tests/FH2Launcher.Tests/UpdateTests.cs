@@ -199,17 +199,11 @@ namespace FH2Launcher.Tests
             Assert.Equal(Stubs.BetaPassword, Configs.Update.BetaPassword);
         }
 
-        static void ServeMapPackTool()
-        {
-            Directory.CreateDirectory("/tmp/fh2-www/updater/tournament");
-            File.Copy(Path.Combine(Stubs.Binaries, "GameStandIn.exe"), "/tmp/fh2-www/updater/tournament/fh2-community-updater.exe", true);
-        }
-
         [Fact]
         public void OptionsInstallRunAndRemoveTheCommunityMapPackTool()
         {
             Launcher.Prepare();
-            ServeMapPackTool();
+            Stubs.Script("stubs/servers/publish-mappack.sh");
             string tool = Path.Combine(Stubs.Binaries, "fh2-community-updater.exe");
             string ran = Path.Combine(Stubs.Binaries, "fh2-community-updater.cmdline");
             File.Delete(tool);
@@ -247,14 +241,8 @@ namespace FH2Launcher.Tests
             settings.CMPEnable = true;
             settings.CMPUpdaterVersion = settings.CMPMinimodVersion = settings.CMPSPVersion = "1";
             settings.Save();
-            // The map pack server: its versions, and its updater tool, here a stand-in that
-            // records that it ran.
-            string www = "/tmp/fh2-www/updater";
-            Directory.CreateDirectory(Path.Combine(www, "mod_t"));
-            File.WriteAllText(Path.Combine(www, "mod_t", "version.txt"), "2\n");
-            File.WriteAllText(Path.Combine(www, "mod_t", "minimodversion.txt"), "2\n");
-            File.WriteAllText(Path.Combine(www, "mod_t", "spversion.txt"), "1\n");
-            ServeMapPackTool();
+            // The map pack server: a newer updater tool and minimod, the same maps.
+            Stubs.Script("stubs/servers/publish-mappack.sh", "2", "2", "1", "1");
             string ran = Path.Combine(Stubs.Binaries, "fh2-community-updater.cmdline");
             File.Delete(ran);
             File.Delete(Path.Combine(Stubs.Binaries, "fh2-community-updater.exe"));
