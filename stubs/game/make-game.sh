@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Lays out a stand-in game install in GAME_FOLDER: the game's executables as GameStandIn copies;
 # mods/fh2 with a mod.desc of VERSION, fh2settings/gameplay.con, hud.con and the beta server's
-# beta_serversettings.con and beta_maplist.con, Settings/Controls.con
+# beta_serversettings.con and beta_maplist.con, Settings/Controls.con (the default controls, leaning mapped)
 # and ServerSettings.con, and one level with its info desc; the game's language in Mono's registry
 # (machine-wide, so run it as root); the game's documents folder, where Mono keeps it ($HOME/
 # Battlefield 2), with its default settings and one profile, unless it is there; and the built binaries (the .exe and .dll files of each
@@ -25,7 +25,7 @@ printf 'v_show_minimap = 1\nv_show_tickets = 0\nv_show_tickets_bar = 1\nv_show_c
 # The beta build's quick settings keep the dedicated server's settings and map list here.
 : > "$mod/fh2settings/beta_serversettings.con"
 : > "$mod/fh2settings/beta_maplist.con"
-printf 'ControlMap.create defaultGameControlMap\n' > "$mod/Settings/Controls.con"
+printf 'ControlMap.create defaultGameControlMap\nControlMap.create InfantryPlayerInputControlMap\nControlMap.addKeysToAxisMapping c_PIRoll IDFKeyboard IDKey_E IDKey_Q 0\n' > "$mod/Settings/Controls.con"
 printf 'GameServerSettings.setServerName "FH2 server"\nGameServerSettings.setMaxPlayers 64\n' > "$mod/Settings/ServerSettings.con"
 printf '<map>\n  <name>Test Map</name>\n  <modes>\n    <mode type="gpm_cq"><maptype players="16" /><maptype players="32" /></mode>\n    <mode type="gpm_coop"><maptype players="16" /></mode>\n  </modes>\n</map>\n' > "$mod/levels/test_map/info/test_map.desc"
 registry="/etc/mono/registry/LocalMachine/software/electronic arts/ea games/battlefield 2"

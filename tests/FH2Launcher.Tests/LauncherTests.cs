@@ -197,7 +197,8 @@ namespace FH2Launcher.Tests
             {
                 if (form is MainForm)
                 {
-                    if (tries == 0) Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonOptions"));
+                    // Options for the account, then once more to save it again.
+                    if (tries == 0 || tries == 2) Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonOptions"));
                     else form.Close();
                 }
                 else if (form is OptionsForm)
@@ -208,11 +209,13 @@ namespace FH2Launcher.Tests
                     Ui.Click(form, "OK");
                 }
                 else
-                    return Ui.Click(form, "Close") || Ui.Click(form, "No") || Ui.Click(form, "Later");
+                    return Ui.Click(form, "Close") || Ui.Click(form, "No") || Ui.Click(form, "Yes");
                 return true;
             });
 
-            Assert.Equal(2, tries);
+            Assert.Equal(3, tries);
+            // Yes gave the profile the game's default controls, which map leaning: asked once.
+            Assert.Single(ui.Messages, m => m.Contains("leaning controls unassigned"));
             Assert.Contains(ui.Messages, m => m.Contains("was refused") && m.Contains("The password provided is incorrect."));
             Assert.Equal("0002", Properties.Settings.Default.DefaultPlayerAccountId);
         }
