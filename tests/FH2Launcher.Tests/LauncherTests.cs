@@ -53,6 +53,7 @@ namespace FH2Launcher.Tests
             var ui = new Ui();
             int optionsOpened = 0;
             object botsShown = null, botsReopened = null;
+            string launcherVersion = null;
 
             Launcher.Run(ui, form =>
             {
@@ -65,6 +66,7 @@ namespace FH2Launcher.Tests
                 }
                 else if (form is OptionsForm && optionsOpened == 1)
                 {
+                    launcherVersion = Ui.AllControls(Launcher.Page<AboutPage>(form)).Single(c => c.Name == "LauncherVersion").Text;
                     PageBase gameplay = Launcher.Page<GameplayPage>(form);
                     botsShown = gameplay["BotNumber"];
                     gameplay["BotNumber"] = 30;
@@ -89,6 +91,7 @@ namespace FH2Launcher.Tests
             });
 
             Assert.Empty(ui.Messages);
+            Assert.Equal("Version of the launcher: 1.0.0", launcherVersion);
             Assert.Equal(20, botsShown);
             Assert.Equal(30, botsReopened);
             string saved = File.ReadAllText(gameplayCon);
