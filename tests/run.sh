@@ -12,7 +12,7 @@ for conf in Debug Beta; do
   dotnet build FH2.slnx -c "$conf" -nologo -v q || exit 1
   for dll in tests/*/bin/"$conf"/net48/*.Tests.dll tests/*/game/"$conf"/mods/fh2/bin/*.Tests.dll; do
     echo "== $dll"
-    timeout 1200 xvfb-run -a mono "$runner" "$dll" -parallel none 2>&1 | tee "$log.run"
+    timeout 1200 xvfb-run -a mono "$runner" "$dll" -parallel none -noshadow 2>&1 | tee "$log.run"
     # A run counts by its summary line. After it, Mono's shutdown aborts the threads that are
     # left, and an abort that meets its timer thread in the middle of a sort ends the runner
     # with another exit code although every test passed.
