@@ -4,8 +4,11 @@
 # beta_serversettings.con and beta_maplist.con, Settings/Controls.con (the default controls, leaning mapped)
 # and ServerSettings.con, and one level with its info desc; the game's language in Mono's registry
 # (machine-wide, so run it as root); the game's documents folder, where Mono keeps it ($HOME/
-# Battlefield 2), with its default settings and one profile, unless it is there; and the built binaries (the .exe and .dll files of each
-# BINARIES folder) in mods/fh2/bin, where the launcher and the updater live.
+# Battlefield 2), with its default settings and one profile, unless it is there; the game's Screenshots
+# folder in the local data folder ($XDG_DATA_HOME or ~/.local/share, the launcher's %localappdata%);
+# the Windows programs the launcher calls (stubs/windows) in windows/, which goes on PATH; and the built
+# binaries (the .exe and .dll files of each BINARIES folder) in mods/fh2/bin, where the launcher and the
+# updater live.
 # usage: make-game.sh GAME_FOLDER [VERSION] [BINARIES...]   (build first: dotnet build FH2.slnx)
 set -euo pipefail
 root=$(cd "$(dirname "$0")/../.." && pwd)
@@ -15,8 +18,10 @@ conf=${CONFIGURATION:-Debug}
 standin="$root/stubs/game/bin/$conf/net48/GameStandIn.exe"
 
 mkdir -p "$game/mods/fh2/bin"
-rm -f "$game"/*.cmdline
+rm -f "$game"/*.cmdline "$game"/windows/*.cmdline
 for exe in ForgottenHope2.exe fh2_w32ded.exe openfh2_w32ded.exe; do cp "$standin" "$game/$exe"; done
+mkdir -p "$game/windows"
+cp "$root"/stubs/windows/* "$game/windows/"
 printf '<?xml version="1.0" encoding="windows-1252"?>\n<mod>\n  <title>FH2</title>\n  <version>%s</version>\n</mod>\n' "$version" > "$game/mods/fh2/mod.desc"
 mod="$game/mods/fh2"
 mkdir -p "$mod/fh2settings" "$mod/Settings" "$mod/levels/test_map/info"
@@ -31,6 +36,8 @@ printf '<map>\n  <name>Test Map</name>\n  <modes>\n    <mode type="gpm_cq"><mapt
 registry="/etc/mono/registry/LocalMachine/software/electronic arts/ea games/battlefield 2"
 mkdir -p "$registry"
 printf '<values>\n<value name="Language" type="string">english</value>\n</values>\n' > "$registry/values.xml"
+
+mkdir -p "${XDG_DATA_HOME:-$HOME/.local/share}/Forgotten Hope 2/Screenshots"
 
 docs="$HOME/Battlefield 2"
 if [ ! -d "$docs" ]; then

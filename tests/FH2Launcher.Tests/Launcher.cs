@@ -18,8 +18,12 @@ namespace FH2Launcher.Tests
 
         static Launcher()
         {
-            // The launcher's profiles go to a folder of the tests' own.
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Stubs.NewFolder());
+            // The launcher's profiles go to a folder of the tests' own; the variables Windows sets
+            // point into it, and the install's Windows programs are found on PATH.
+            string localData = Stubs.NewFolder();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", localData);
+            Environment.SetEnvironmentVariable("localappdata", localData);
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Game, "windows") + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
 
         /// <summary>

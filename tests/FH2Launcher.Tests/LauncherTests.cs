@@ -103,6 +103,33 @@ namespace FH2Launcher.Tests
         }
 
         [Fact]
+        public void OpenScreenshotDirectoryHandsTheScreenshotsFolderToExplorer()
+        {
+            Launcher.Prepare();
+            bool opened = false;
+            Launcher.Run(new Ui(), form =>
+            {
+                if (form is MainForm && !opened)
+                {
+                    opened = true;
+                    Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonOptions"));
+                }
+                else if (form is MainForm)
+                    form.Close();
+                else
+                {
+                    Launcher.Field<ListBox>(form, "ListBoxPages").SelectedItem = Launcher.Page<GameplayPage>(form);
+                    Ui.Click(form, "Open Screenshot Directory");
+                    Ui.Click(form, "Cancel");
+                }
+                return true;
+            });
+            string record = Path.Combine(Launcher.Game, "windows", "explorer.cmdline");
+            Assert.True(Stubs.WaitForFile(record));
+            Assert.Equal(Path.Combine(System.Environment.GetEnvironmentVariable("localappdata"), "Forgotten Hope 2", "Screenshots"), File.ReadAllText(record).Trim());
+        }
+
+        [Fact]
         public void OptionsRefuseWrongValuesAndAskBeforeDroppingChanges()
         {
             Launcher.Prepare();

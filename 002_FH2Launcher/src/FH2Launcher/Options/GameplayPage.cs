@@ -343,7 +343,7 @@ namespace FH2Launcher.Options
 			// A missing folder is only written to the console.
 			if (Directory.Exists(expandedPath))
 			{
-				Process.Start("explorer.exe", expandedPath);
+				Process.Start("explorer.exe", expandedPath.EscapeCommandLineArg());
 			}
 			else
 			{
