@@ -1,5 +1,6 @@
 // Stand-in for the game and its dedicated servers (ForgottenHope2.exe, fh2_w32ded.exe,
-// openfh2_w32ded.exe), which are not rebuilt: it records the command line it was started with in
+// openfh2_w32ded.exe), and for the beta's new updater (FH2UpdaterNew.exe), a separate program,
+// which are not rebuilt: it records the command line it was started with in
 // <its own name>.cmdline beside itself, one line a start, and ends. A dedicated server stays until
 // it is stopped, as the real one would.
 using System;

@@ -23,6 +23,7 @@ namespace FH2Launcher.Tests
             string localData = Stubs.NewFolder();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", localData);
             Environment.SetEnvironmentVariable("localappdata", localData);
+            Environment.SetEnvironmentVariable("temp", Path.Combine(localData, "Temp"));
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Game, "windows") + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
 

@@ -140,6 +140,47 @@ namespace FH2Launcher.Tests
         }
 
         [Fact]
+        public void BetaQuickSettingsRunTheServerInAWslDistributionAndJoinIt()
+        {
+            if (!FH2Common.BetaTest.IsBeta) return;
+            Launcher.Prepare();
+            var settings = Properties.Settings.Default;
+            settings.BetaQsEnable = settings.BetaQsCreateLocal = settings.BetaQsRunDedi = true;
+            settings.BetaQsGameMode = (int)GameModes.Conquest;
+            settings.BetaQsMapName = "test_map";
+            settings.BetaQsMapSize = 16;
+            settings.BetaQsServerHost = "Debian";
+            settings.Save();
+            // Where the distribution finds the server's files: this machine's /tmp.
+            string[] copies = { "/tmp/beta_serversettings.con", "/tmp/beta_maplist.con" };
+            foreach (string copy in copies) File.Delete(copy);
+            var ui = new Ui();
+            bool played = false;
+            Launcher.Run(ui, form =>
+            {
+                if (form is MainForm && !played)
+                {
+                    played = true;
+                    Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonPlay"));
+                }
+                else
+                    Ui.Click(form, "Close");
+                return true;
+            });
+
+            Assert.Empty(ui.Messages);
+            string game = GameCommandLine();
+            string server = Path.Combine(Launcher.Game, "start-fh2.cmdline");
+            Assert.True(Stubs.WaitForFile(server));
+            Assert.Equal("+config /tmp/beta_serversettings.con +mapList /tmp/beta_maplist.con", File.ReadAllText(server).Trim());
+            Assert.Contains("sv.maxPlayers 16", File.ReadAllText(copies[0]));
+            Assert.Contains("mapList.append test_map gpm_cq 16", File.ReadAllText(copies[1]));
+            var psi = new System.Diagnostics.ProcessStartInfo("hostname", "-I") { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var hostname = System.Diagnostics.Process.Start(psi))
+                Assert.EndsWith("+joinServer " + hostname.StandardOutput.ReadToEnd().Trim(), game);
+        }
+
+        [Fact]
         public void TheLauncherRestartedForALanguageWritesWhatTheGameReads()
         {
             Launcher.Prepare();

@@ -200,6 +200,25 @@ namespace FH2Launcher.Tests
         }
 
         [Fact]
+        public void TheNewUpdaterOptionHandsANewVersionToTheNewUpdater()
+        {
+            if (!FH2Common.BetaTest.IsBeta) return;
+            Launcher.Prepare();
+            Properties.Settings.Default.CheckForUpdatesOnStartup = Properties.Settings.Default.UseFhUpdaterNew = true;
+            Properties.Settings.Default.Save();
+            Stubs.Script("stubs/servers/publish.sh", "2.6.101");
+            // The updater's own folder, which the launcher copies the bin folder's programs to.
+            string updaterFolder = Path.Combine(FH2Common.PathHelper.CutLastParts(System.Configuration.ConfigurationManager.OpenExeConfiguration(System.Configuration.ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath, 3), "updater");
+            string record = Path.Combine(updaterFolder, "FH2UpdaterNew.cmdline");
+            File.Delete(record);
+
+            Assert.Equal(0, Launcher.Run(new Ui(), form => Ui.Click(form, "Update")));
+            Assert.True(Stubs.WaitForFile(record));
+            string login = FH2Common.StrUtils.Encrypt("FH2Updater.exe", Stubs.BetaLogin + "\n" + Stubs.BetaPassword, true);
+            Assert.Equal("--update " + Launcher.Game + " 2.6.101 50 0 " + login, File.ReadAllText(record).Trim());
+        }
+
+        [Fact]
         public void OptionsInstallRunAndRemoveTheCommunityMapPackTool()
         {
             Launcher.Prepare();
