@@ -91,34 +91,45 @@ namespace FH2Launcher.Tests
             Assert.Contains(ui.Messages, m => m.Contains("\"no-such-host.invalid\" is not a valid server address."));
         }
     
-        [Fact]
-        public void BetaQuickSettingsRunADedicatedServerAndJoinItWithExtraClients()
+        /// <summary>
+        /// Plays from the beta quick settings with a dedicated server on this host, for a conquest
+        /// game of test_map for 16, with one extra client if asked.
+        /// </summary>
+        static Ui PlayWithADedicatedServer(string serverHost, bool extraClient)
         {
-            if (!FH2Common.BetaTest.IsBeta) return;
             Launcher.Prepare();
             var settings = Properties.Settings.Default;
             settings.BetaQsEnable = settings.BetaQsCreateLocal = settings.BetaQsRunDedi = true;
             settings.BetaQsGameMode = (int)GameModes.Conquest;
             settings.BetaQsMapName = "test_map";
             settings.BetaQsMapSize = 16;
+            settings.BetaQsServerHost = serverHost;
             settings.Save();
             var ui = new Ui();
             bool played = false;
+            Launcher.Run(ui, form =>
+            {
+                if (form is MainForm && !played)
+                {
+                    played = true;
+                    var panel = Launcher.Field<BetaQuickSettings>(form, "betaQuickSettings");
+                    if (extraClient) Launcher.Field<Button>(panel, "addInstanceButton").PerformClick();
+                    Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonPlay"));
+                }
+                else
+                    Ui.Click(form, "Close");
+                return true;
+            });
+            return ui;
+        }
+
+        [Fact]
+        public void BetaQuickSettingsRunADedicatedServerAndJoinItWithExtraClients()
+        {
+            if (!FH2Common.BetaTest.IsBeta) return;
             try
             {
-                Launcher.Run(ui, form =>
-                {
-                    if (form is MainForm && !played)
-                    {
-                        played = true;
-                        var panel = Launcher.Field<BetaQuickSettings>(form, "betaQuickSettings");
-                        Launcher.Field<Button>(panel, "addInstanceButton").PerformClick();
-                        Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonPlay"));
-                    }
-                    else
-                        Ui.Click(form, "Close");
-                    return true;
-                });
+                Ui ui = PlayWithADedicatedServer("Windows", true);
 
                 Assert.Empty(ui.Messages);
                 string game = GameCommandLine();
@@ -143,30 +154,10 @@ namespace FH2Launcher.Tests
         public void BetaQuickSettingsRunTheServerInAWslDistributionAndJoinIt()
         {
             if (!FH2Common.BetaTest.IsBeta) return;
-            Launcher.Prepare();
-            var settings = Properties.Settings.Default;
-            settings.BetaQsEnable = settings.BetaQsCreateLocal = settings.BetaQsRunDedi = true;
-            settings.BetaQsGameMode = (int)GameModes.Conquest;
-            settings.BetaQsMapName = "test_map";
-            settings.BetaQsMapSize = 16;
-            settings.BetaQsServerHost = "Debian";
-            settings.Save();
             // Where the distribution finds the server's files: this machine's /tmp.
             string[] copies = { "/tmp/beta_serversettings.con", "/tmp/beta_maplist.con" };
             foreach (string copy in copies) File.Delete(copy);
-            var ui = new Ui();
-            bool played = false;
-            Launcher.Run(ui, form =>
-            {
-                if (form is MainForm && !played)
-                {
-                    played = true;
-                    Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonPlay"));
-                }
-                else
-                    Ui.Click(form, "Close");
-                return true;
-            });
+            Ui ui = PlayWithADedicatedServer("Debian", false);
 
             Assert.Empty(ui.Messages);
             string game = GameCommandLine();
