@@ -275,6 +275,36 @@ namespace FH2Launcher.Tests
             settings.Reload();
             Assert.Equal("2", settings.CMPUpdaterVersion);
             Assert.Equal("2", settings.CMPMinimodVersion);
+
+            // A tool that can't be had: asked for once, and what it didn't bring stays out of date.
+            settings.CMPUpdaterVersion = settings.CMPMinimodVersion = "1";
+            settings.Save();
+            string tool = Path.Combine(Stubs.Binaries, "fh2-community-updater.exe"), served = "/tmp/fh2-www/updater/tournament/fh2-community-updater.exe";
+            File.Delete(tool);
+            File.Move(served, served + ".away");
+            ui = new Ui();
+            try
+            {
+                Launcher.Run(ui, form =>
+                {
+                    if (form is MainForm) form.Close();
+                    else
+                    {
+                        // A launcher that keeps asking is given the tool, so that it ends.
+                        if (ui.Messages.Count(m => m.Contains("not installed")) > 1) File.Copy(served + ".away", tool, true);
+                        Ui.Click(form, "Close");
+                    }
+                    return true;
+                });
+            }
+            finally
+            {
+                File.Move(served + ".away", served);
+            }
+            Assert.Single(ui.Messages, m => m.Contains("not installed"));
+            settings.Reload();
+            Assert.Equal("1", settings.CMPUpdaterVersion);
+            Assert.Equal("1", settings.CMPMinimodVersion);
         }
     }
 }

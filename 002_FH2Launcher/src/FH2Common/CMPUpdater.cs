@@ -42,12 +42,14 @@ namespace FH2Common
                 request.ReadWriteTimeout = 10 * 1000;
                 request.Timeout = 10 * 1000;
 
-                var response = (HttpWebResponse)request.GetResponse();
-                var sr = new StreamReader(response.GetResponseStream());
-                rawtext = sr.ReadToEnd();
+                using (var response = (HttpWebResponse)request.GetResponse())
+                using (var sr = new StreamReader(response.GetResponseStream()))
+                {
+                    rawtext = sr.ReadToEnd();
 
-                sr.Close();
-                response.Close();
+                    sr.Close();
+                    response.Close();
+                }
             }
             catch (WebException ex)
             {
@@ -57,6 +59,7 @@ namespace FH2Common
                     {
                         // The below statuscode is used for further debugging beyond this, it doesn't affect the updating or server connections
                         var response = (ex.Response as HttpWebResponse).StatusCode;
+                        ex.Response.Close();
                     }
                 }
             }
@@ -109,9 +112,11 @@ namespace FH2Common
                 if (RequiresUpdate("UPDATER"))
                 {
                     Program.Report(null, "Community Map Pack Updater is out of date, downloading newest version now!", CustomMessageBoxIcons.INFORMATION);
-                    RepairOrInstallUpdater();
-                    FH2Launcher.Properties.Settings.Default.CMPUpdaterVersion = versions["UPDATER"];
-                    FH2Launcher.Properties.Settings.Default.Save();
+                    if (RepairOrInstallUpdater())
+                    {
+                        FH2Launcher.Properties.Settings.Default.CMPUpdaterVersion = versions["UPDATER"];
+                        FH2Launcher.Properties.Settings.Default.Save();
+                    }
                 }
 
                 if (RequiresUpdate("CMP"))
@@ -149,7 +154,9 @@ namespace FH2Common
 
             Program.Report(null, aMessage, CustomMessageBoxIcons.INFORMATION);
             RunUpdater();
-            SetVersionsToSettings();
+            // Only a started updater brings the content up to date.
+            if (File.Exists(Path.Combine(PathHelper.FhBinDirPath, cmptool)))
+                SetVersionsToSettings();
         }
 
         /** Sets all of the current cached versions to the settings. */
@@ -173,8 +180,8 @@ namespace FH2Common
             FH2Launcher.Properties.Settings.Default.Save();
         }
 
-        /** Repairs (if existing) or installs (if not) the updater from cmp server */
-        public void RepairOrInstallUpdater()
+        /** Repairs (if existing) or installs (if not) the updater from cmp server; false when that failed */
+        public bool RepairOrInstallUpdater()
         {
             try
             {
@@ -183,8 +190,9 @@ namespace FH2Common
                 Program.Report(null, "Community Map Pack Updater was successfully updated!", CustomMessageBoxIcons.INFORMATION);
             } catch (Exception ex) {
                 Program.Report(null, "Community Map Pack Updater was unable to update, please contact the developers with screenshot of the following \n" + ex.ToString(), CustomMessageBoxIcons.ERROR);
+                return false;
             }
-            return;
+            return true;
         }
 
         /** launches the updater separately */
@@ -206,7 +214,8 @@ namespace FH2Common
                 /* in the event the file gets removed before running, install a new copy */
                 Program.Report(null, "Community Map Pack Updater is not installed, installing", CustomMessageBoxIcons.INFORMATION);
                 RepairOrInstallUpdater();
-                RunUpdater();
+                if (File.Exists(cmptoolPath))
+                    RunUpdater();
                 return;
             }
         }
