@@ -12,9 +12,6 @@ namespace FH2Common
 
     public static class WebClientExtension
     {
-        static volatile System.Exception AsyncError;
-        static volatile bool AsyncCancelled;
-
         public static WebClientAsyncResult DownloadString(this WebClient webClient, string uriString, BackgroundWorker worker, ref string result)
         {
             AutoResetEvent ar = new AutoResetEvent(false);
@@ -22,8 +19,9 @@ namespace FH2Common
             if (worker.CancellationPending)
                 return WebClientAsyncResult.Canceled;
 
-            AsyncError = null;
-            AsyncCancelled = false;
+            // Each call has its own outcome, so downloads that run at the same time keep theirs.
+            System.Exception AsyncError = null;
+            bool AsyncCancelled = false;
             string asyncResult = null;
 
             webClient.DownloadStringCompleted += delegate(object sender, DownloadStringCompletedEventArgs dscEvent)
@@ -74,8 +72,8 @@ namespace FH2Common
             if (worker.CancellationPending)
                 return WebClientAsyncResult.Canceled;
 
-            AsyncError = null;
-            AsyncCancelled = false;
+            System.Exception AsyncError = null;
+            bool AsyncCancelled = false;
 
             webClient.DownloadFileCompleted += delegate(object sender, System.ComponentModel.AsyncCompletedEventArgs asyncEvent)
             {
