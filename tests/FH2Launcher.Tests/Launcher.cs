@@ -18,9 +18,10 @@ namespace FH2Launcher.Tests
 
         static Launcher()
         {
-            // The launcher's profiles go to a folder of the tests' own; the variables Windows sets
-            // point into it, and the install's Windows programs are found on PATH.
-            string localData = Stubs.NewFolder();
+            // The launcher's profiles go to a folder of the tests' own, with a space in its path as
+            // a user's name may give it; the variables Windows sets point into it, and the
+            // install's Windows programs are found on PATH.
+            string localData = Path.Combine(Stubs.NewFolder(), "Local Data");
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", localData);
             Environment.SetEnvironmentVariable("localappdata", localData);
             Environment.SetEnvironmentVariable("temp", Path.Combine(localData, "Temp"));

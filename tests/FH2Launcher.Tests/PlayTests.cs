@@ -168,7 +168,7 @@ namespace FH2Launcher.Tests
             Assert.Contains("mapList.append test_map gpm_cq 16", File.ReadAllText(copies[1]));
             var psi = new System.Diagnostics.ProcessStartInfo("hostname", "-I") { UseShellExecute = false, RedirectStandardOutput = true };
             using (var hostname = System.Diagnostics.Process.Start(psi))
-                Assert.EndsWith("+joinServer " + hostname.StandardOutput.ReadToEnd().Trim(), game);
+                Assert.EndsWith("+joinServer " + hostname.StandardOutput.ReadToEnd().Split(' ')[0], game);
         }
 
         [Fact]

@@ -131,11 +131,11 @@ public class ServerConfig
 	private void CopyToWsl(string winPath, string wslPath)
 	{
 		StringBuilder sb = new StringBuilder();
-		sb.Append("cp $(wslpath '");
+		sb.Append("cp \"$(wslpath '");
 		// The Windows path goes inside single quotes for bash; each single quote in it is closed,
 		// escaped and reopened as '\''.
 		sb.Append(winPath.Replace("'", "'\\''"));
-		sb.Append("') ");
+		sb.Append("')\" ");
 		sb.Append(wslPath);
 		Process.Start(WslExec(sb.ToString(), true)).WaitForExit();
 	}
@@ -158,9 +158,8 @@ public class ServerConfig
 	// --------------------------------------------------------------------------
 	public string GetServerIp()
 	{
-		// Only WSL 2 distributions get their own address from "hostname -I"; the raw output is
-		// returned untrimmed and may list several addresses. Every other host is reached at
-		// loopback.
+		// Only WSL 2 distributions get their own address, the first that "hostname -I" lists.
+		// Every other host is reached at loopback.
 		if (this.ServerHost.IsWslDistro && this.ServerHost.WslVersion == 2)
 		{
 			System.Diagnostics.Process p = new System.Diagnostics.Process();
@@ -171,7 +170,7 @@ public class ServerConfig
 			p.StartInfo.RedirectStandardOutput = true;
 			p.Start();
 			p.WaitForExit();
-			return p.StandardOutput.ReadToEnd();
+			return p.StandardOutput.ReadToEnd().Trim().Split(' ')[0];
 		}
 		return "127.0.0.1";
 	}
