@@ -180,6 +180,9 @@ namespace FH2Launcher.Tests
             const string gameKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Electronic Arts\EA Games\Battlefield 2";
             Assert.Equal("german", Microsoft.Win32.Registry.GetValue(gameKey, "Language", null));
             Assert.Equal("de", Microsoft.Win32.Registry.GetValue(gameKey, "Locale", null));
+            Launcher.RunClosingWhatOpens(ui, "--set-language", "Chinese (Simplified)");
+            Assert.Equal("chinese (simplified)", Microsoft.Win32.Registry.GetValue(gameKey, "Language", null));
+            Assert.Equal("zh_TW", Microsoft.Win32.Registry.GetValue(gameKey, "Locale", null));
         }
 
         /// <summary>Opens the server list on the main window and hands it to look, once it has read.</summary>

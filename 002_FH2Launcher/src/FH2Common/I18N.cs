@@ -23,14 +23,14 @@ namespace FH2Common
             { "pl", "pl" },
             { "sv", "sv" },
             { "th", "th" },
-            { "zh-Hans", "zh_TW" },
+            { "zh", "zh_TW" },
         };
 
         private static List<string> GetDefaultLanguages()
         {
             List<string> results = new List<string>()
             {
-                "be", "de", "en", "fr", "es", "it", "ja", "ko", "nl", "pl", "ru", "sv", "th", "uk", "vi", "zh_Hans"
+                "be", "de", "en", "fr", "es", "it", "ja", "ko", "nl", "pl", "ru", "sv", "th", "uk", "vi", "zh-Hans"
             };
             if (BetaTest.IsBeta)
                 results.Add("pt");
@@ -108,7 +108,7 @@ namespace FH2Common
             BF2Locales.TryGetValue(ci.TwoLetterISOLanguageName, out locale);
             if (locale == null)
             {
-                return CultureInfo.CreateSpecificCulture(ci.TwoLetterISOLanguageName).TwoLetterISOLanguageName.Replace("-", "_");
+                return CultureInfo.CreateSpecificCulture(ci.TwoLetterISOLanguageName).Name.Replace("-", "_");
             }
             return locale;
         }
