@@ -123,7 +123,7 @@ namespace FH2Common
             // The shield is drawn only by system-styled buttons. Reading Handle below creates the
             // button's window.
             button.FlatStyle = System.Windows.Forms.FlatStyle.System;
-            SendMessage(button.Handle, 0x1604, 0, 1); // BCM_SETSHIELD == 0x1604, param1 == 0, param2 == TRUE/FALSE.
+            SendMessage(button.Handle, 0x160C, 0, 1); // BCM_SETSHIELD == 0x160C, param1 == 0, param2 == TRUE/FALSE.
         }
 
         /// <summary>

@@ -1038,7 +1038,7 @@ public class ConLine
 		// throws on a value containing a quote.
 		Owner.IsModified = true;
 
-		string s1 = Text.Substring(0, wo.Start);
+		string s1 = Text.Substring(0, Math.Min(wo.Start, Text.Length));
 		string s2 = null;
 		// An End of -1 marks the empty placeholder word that a bare "rem" line gets; the text may
 		// be shorter than its Start, so it is padded with spaces before the new value is spliced
@@ -1047,7 +1047,7 @@ public class ConLine
 		{
 			if (Text.Length < wo.Start)
 				s1 += new string(' ', wo.Start - Text.Length);
-			s2 = Text.Substring(wo.Start + 1);
+			s2 = Text.Substring(Math.Min(wo.Start + 1, Text.Length));
 		}
 		else
 		{
