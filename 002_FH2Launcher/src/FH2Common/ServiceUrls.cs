@@ -150,6 +150,7 @@ namespace FH2Common
                     status = (ex.Response as HttpWebResponse).StatusCode;
                 else
                     status = HttpStatusCode.NotFound;
+                ex.Response?.Close();
             }
 
             // In beta a 401 also counts as reachable.

@@ -234,10 +234,10 @@ namespace FH2Launcher
             // REMOVE COMBO BOX
             int accountDropdownControlIndex = this.Controls.Count - 1;
             ControlIndexToClientIndex.Remove(accountDropdownControlIndex);
-            this.Controls.RemoveAt(accountDropdownControlIndex);
+            this.Controls[accountDropdownControlIndex].Dispose();
 
             // REMOVE LABEL
-            this.Controls.RemoveAt(this.Controls.Count - 1);
+            this.Controls[this.Controls.Count - 1].Dispose();
 
             int controlSpacing = 26;
             // SHIFT BUTTONS UP
@@ -355,12 +355,15 @@ namespace FH2Launcher
                 }
             }
 
+            // Binding selects the first item, whose handler saves it, so the saved map is read first.
+            string savedMapName = Program.Settings.BetaQsMapName;
+            int savedMapSize = Program.Settings.BetaQsMapSize;
             mapComboBox.DataSource = null;
             mapComboBox.DisplayMember = "TitleWithSize";
             mapComboBox.DataSource = mapListForGameMode;
             // Re-selects the saved map only if it exists for this mode; otherwise the first bound
             // item stays selected.
-            MapListItem item2 = MapListItem.FindMap(mapListForGameMode, Program.Settings.BetaQsMapName, Program.Settings.BetaQsMapSize);
+            MapListItem item2 = MapListItem.FindMap(mapListForGameMode, savedMapName, savedMapSize);
             if (item2 != null)
             {
                 mapComboBox.SelectedItem = item2;
@@ -385,11 +388,13 @@ namespace FH2Launcher
                 int version = -1;
                 try
                 {
-                    RegistryKey subkey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Lxss\\" + subKeyName, false);
-                    name = (string)subkey.GetValue("DistributionName");
-                    // Entries missing either value, or whose values have the wrong type, are
-                    // skipped by the catch.
-                    version = (int)subkey.GetValue("Version");
+                    using (RegistryKey subkey = Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Lxss\\" + subKeyName, false))
+                    {
+                        name = (string)subkey.GetValue("DistributionName");
+                        // Entries missing either value, or whose values have the wrong type, are
+                        // skipped by the catch.
+                        version = (int)subkey.GetValue("Version");
+                    }
                 }
                 catch
                 {
@@ -401,6 +406,7 @@ namespace FH2Launcher
                     hostList.Add(host);
                 }
             }
+            key.Close();
             return hostList;
         }
 

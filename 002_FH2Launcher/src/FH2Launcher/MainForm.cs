@@ -217,10 +217,12 @@ namespace FH2Launcher
             Audio.ReadData();
             Hud.ReadData(MenuConfig, HudConfig);
 
-            OptionsForm optionsForm = new OptionsForm(this);
-            // Abort from the dialog closes the launcher as well.
-            if (optionsForm.ShowDialog() == DialogResult.Abort)
-                Close();
+            using (OptionsForm optionsForm = new OptionsForm(this))
+            {
+                // Abort from the dialog closes the launcher as well.
+                if (optionsForm.ShowDialog() == DialogResult.Abort)
+                    Close();
+            }
         }
 
         private void ButtonScreenshots_Click(object sender, EventArgs e)

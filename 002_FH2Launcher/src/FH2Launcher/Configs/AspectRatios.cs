@@ -47,7 +47,7 @@ namespace FH2Launcher.Configs
 			// DivideByZeroException.
 			decimal f = (decimal)width / height;
 			if (f < 1.27m) return Ratio_5_4;
-			if (f < 1.6m) return Ratio_4_3;
+			if (f < 1.47m) return Ratio_4_3;
 			if (f < 1.7m) return Ratio_16_10;
 			return Ratio_16_9;
 		}
