@@ -50,9 +50,14 @@ public static class FuckRKN
             {
                 "Kaliningrad Standard Time",
                 "Russian Standard Time",
+                "Volgograd Standard Time",
+                "Astrakhan Standard Time",
+                "Saratov Standard Time",
                 "Russia Time Zone 3",
                 "Ekaterinburg Standard Time",
                 "N. Central Asia Standard Time",
+                "Altai Standard Time",
+                "Tomsk Standard Time",
                 "North Asia Standard Time",
                 "North Asia East Standard Time",
                 "Yakutsk Standard Time",
@@ -61,6 +66,7 @@ public static class FuckRKN
                 "Russia Time Zone 10",
                 "Russia Time Zone 11",
                 "Magadan Standard Time",
+                "Sakhalin Standard Time",
                 "Kamchatka Standard Time"
             }.Any(id => tzId.Equals(id, StringComparison.OrdinalIgnoreCase));
         }

@@ -206,8 +206,19 @@ namespace FH2Launcher.Tests
             Launcher.Prepare();
             string gameplayCon = Path.Combine(Launcher.ModDir, "fh2settings", "gameplay.con");
             File.WriteAllText(gameplayCon, File.ReadAllText(gameplayCon).Replace("game.botNumber 16", "game.botNumber 999"));
-            Ui ui = StartAndSeeOptionsFirst();
+            // A profile the game's own documents folder kept is brought in as well.
+            string documents = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+            string oldFolder = Path.Combine(documents, "Forgotten Hope 2"), oldProfile = Path.Combine(oldFolder, "Profiles", "0001");
+            Directory.CreateDirectory(oldProfile);
+            foreach (string con in new[] { "Audio.con", "General.con", "Video.con" })
+                File.Copy(Path.Combine(documents, "Battlefield 2", con), Path.Combine(oldProfile, con));
+            File.WriteAllText(Path.Combine(oldProfile, "Profile.con"), "LocalProfile.setName \"veteran\"\nLocalProfile.setGamespyNick \"\"\n");
+            Ui ui;
+            try { ui = StartAndSeeOptionsFirst(); }
+            finally { Directory.Delete(oldFolder, true); }
             Assert.Contains(ui.Messages, m => m.Contains("Some gameplay settings had invalid values"));
+            Configs.PlayerAccount veteran = Configs.PlayerAccount.Accounts.Single(a => a.Name == "veteran");
+            Directory.Delete(Path.Combine(FH2Common.PathHelper.FhAppDataPath, "Profiles", veteran.Id), true);
         }
 
         [Fact]

@@ -103,7 +103,7 @@ namespace FH2Updater.Tests
             // Mono reads the documents folder once, at its start; the local data folder it reads anew.
             string appData = Stubs.NewFolder();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", appData);
-            string oldProfiles = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Forgottenhp 2");
+            string oldProfiles = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Forgotten Hope 2");
             Assert.False(Directory.Exists(oldProfiles));
             string profile = Path.Combine(oldProfiles, "Profiles", "0001", "Profile.con");
             Directory.CreateDirectory(Path.GetDirectoryName(profile));

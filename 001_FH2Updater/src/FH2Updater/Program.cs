@@ -215,7 +215,7 @@ namespace FH2Updater
                 string localAppDataDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
                 
 
-                string oldProfilesDir = Path.Combine(documentsDir, "Forgottenhp 2", "Profiles");
+                string oldProfilesDir = Path.Combine(documentsDir, "Forgotten Hope 2", "Profiles");
                 string newProfilesDir = Path.Combine(localAppDataDir, "Forgotten Hope 2", "Profiles");
 
                 

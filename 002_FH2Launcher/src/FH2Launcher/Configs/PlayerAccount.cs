@@ -51,7 +51,7 @@ namespace FH2Launcher.Configs
             PathHelper.CreateDirectoryIfNotExists(DefaultsPath);
 
             AccountSources = new List<string>();
-            foreach (string accDirName in new string[] { "Forgottenhp 2", "Battlefield 2" })
+            foreach (string accDirName in new string[] { "Forgotten Hope 2", "Battlefield 2" })
             {
                 string accDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), accDirName);
                 if (Directory.Exists(accDir))
@@ -62,7 +62,7 @@ namespace FH2Launcher.Configs
 
             foreach (string accSrc in AccountSources)
             {
-                // The loop stops at the first source that completes the set. "Forgottenhp 2" is
+                // The loop stops at the first source that completes the set. "Forgotten Hope 2" is
                 // checked before "Battlefield 2", so its files win, and the later source only
                 // fills files still missing.
                 if (CopyMissingFiles(accSrc, DefaultsPath, new string[] { "Audio.con", "General.con", "Video.con" }))
