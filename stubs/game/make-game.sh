@@ -7,7 +7,7 @@
 # distribution in the user's; the game's documents folder, where Mono keeps it ($HOME/Battlefield
 # 2), with its default settings and one profile, unless it is there; in the local data folder
 # ($XDG_DATA_HOME or ~/.local/share, the launcher's %localappdata%) the game's Screenshots folder
-# and Temp (%temp%) with the beta server's files; the Windows programs the launcher calls
+# and Temp (%temp%); the Windows programs the launcher calls
 # (stubs/windows) in windows/, which goes on PATH; and the built binaries (the .exe and .dll files
 # of each BINARIES folder) in mods/fh2/bin, where the launcher and the updater live, beside the new
 # updater (FH2UpdaterNew.exe) as a GameStandIn copy.
@@ -35,7 +35,7 @@ printf 'v_show_minimap = 1\nv_show_tickets = 0\nv_show_tickets_bar = 1\nv_show_c
 # the Windows temp folder for a WSL server host.
 localdata="${XDG_DATA_HOME:-$HOME/.local/share}"
 mkdir -p "$localdata/Temp" "$localdata/Forgotten Hope 2/Screenshots"
-for con in beta_serversettings.con beta_maplist.con; do : > "$mod/fh2settings/$con"; : > "$localdata/Temp/$con"; done
+for con in beta_serversettings.con beta_maplist.con; do : > "$mod/fh2settings/$con"; done
 printf 'ControlMap.create defaultGameControlMap\nControlMap.create InfantryPlayerInputControlMap\nControlMap.addKeysToAxisMapping c_PIRoll IDFKeyboard IDKey_E IDKey_Q 0\n' > "$mod/Settings/Controls.con"
 printf 'GameServerSettings.setServerName "FH2 server"\nGameServerSettings.setMaxPlayers 64\n' > "$mod/Settings/ServerSettings.con"
 printf '<map>\n  <name>Test Map</name>\n  <modes>\n    <mode type="gpm_cq"><maptype players="16" /><maptype players="32" /></mode>\n    <mode type="gpm_coop"><maptype players="16" /></mode>\n  </modes>\n</map>\n' > "$mod/levels/test_map/info/test_map.desc"

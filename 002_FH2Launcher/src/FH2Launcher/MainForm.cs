@@ -229,7 +229,7 @@ namespace FH2Launcher
         {
             String externalAppDir = Environment.ExpandEnvironmentVariables("%localappdata%\\Forgotten Hope 2\\Screenshots");
             if (Directory.Exists(externalAppDir))
-                System.Diagnostics.Process.Start("explorer.exe", externalAppDir);
+                System.Diagnostics.Process.Start("explorer.exe", externalAppDir.EscapeCommandLineArg());
             else
                 Console.WriteLine("The directory does not exist: " + externalAppDir);
         }

@@ -265,7 +265,7 @@ public class ServerConfig
 	// --------------------------------------------------------------------------
 	private void SaveServerSettings()
 	{
-		ConFile con = new ConFile(ServerSettingsPath);
+		ConFile con = new ConFile(ServerSettingsPath, false);
 		foreach (var setting in this.serverSettings)
 			con.SetStrOption(setting.Key, setting.Value);
 		con.Save();
@@ -274,7 +274,7 @@ public class ServerConfig
 	// --------------------------------------------------------------------------
 	private void SaveMaplist()
 	{
-		ConFile con = new ConFile(MapListPath);
+		ConFile con = new ConFile(MapListPath, false);
 		// The map list is rebuilt from scratch each time, while the settings file keeps its
 		// existing lines and only has options set.
 		con.DeleteAllLines();
