@@ -1,3 +1,4 @@
+using System.Linq;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
@@ -169,6 +170,33 @@ namespace FH2Launcher.Tests
             var psi = new System.Diagnostics.ProcessStartInfo("hostname", "-I") { UseShellExecute = false, RedirectStandardOutput = true };
             using (var hostname = System.Diagnostics.Process.Start(psi))
                 Assert.EndsWith("+joinServer " + hostname.StandardOutput.ReadToEnd().Split(' ')[0], game);
+        }
+
+        [Fact]
+        public void BetaQuickSettingsChosenOnTheMainWindowAreKept()
+        {
+            if (!FH2Common.BetaTest.IsBeta) return;
+            Launcher.Prepare();
+            var settings = Properties.Settings.Default;
+            settings.BetaQsEnable = settings.BetaQsCreateLocal = true;
+            settings.Save();
+            int step = 0;
+            // A map chosen on the panel, then Options cancelled, then the launcher closed.
+            Launcher.Run(new Ui(), form =>
+            {
+                if (form is Options.OptionsForm) return Ui.Click(form, "Cancel");
+                if (!(form is MainForm)) return Ui.Click(form, "Close");
+                if (step++ > 0) form.Close();
+                else
+                {
+                    var maps = Launcher.Field<ComboBox>(Launcher.Field<BetaQuickSettings>(form, "betaQuickSettings"), "mapComboBox");
+                    maps.SelectedItem = maps.Items.Cast<MapListItem>().First(m => m.Size == 32);
+                    Launcher.Press(Launcher.Field<MainFormButton>(form, "ButtonOptions"));
+                }
+                return true;
+            });
+            settings.Reload();
+            Assert.Equal(32, settings.BetaQsMapSize);
         }
 
         [Fact]

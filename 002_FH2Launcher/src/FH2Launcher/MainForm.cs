@@ -164,6 +164,8 @@ namespace FH2Launcher
             MouseDown += MainForm_MouseDown;
             MouseMove += MainForm_MouseMove;
             MouseUp += MainForm_MouseUp;
+            // Quick settings changed on this window are kept when it closes.
+            FormClosed += (s, e) => { if (BetaQuickSettings.NeedsSaving) Program.Settings.Save(); };
         }
 
         MainFormButton AddMenuButton(Image normalImage, Image hoverImage, int rightX, ref int topY)
@@ -208,6 +210,10 @@ namespace FH2Launcher
 
         private void ButtonOptions_Click(object sender, EventArgs e)
         {
+            // Saved first, as a cancelled dialog reloads the settings.
+            if (BetaQuickSettings.NeedsSaving)
+                Program.Settings.Save();
+
             ConFile MenuConfig = ConfigHelper.GameplaySettingsCon;
             ConFile HudConfig = ConfigHelper.HudSettingsCon;
 
