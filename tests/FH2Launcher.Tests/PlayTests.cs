@@ -1,5 +1,5 @@
-using System.Linq;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using FH2Tests;
