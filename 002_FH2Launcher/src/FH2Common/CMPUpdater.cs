@@ -153,9 +153,8 @@ namespace FH2Common
             aMessage += " launching Community Map Pack Updater after clicking close!";
 
             Program.Report(null, aMessage, CustomMessageBoxIcons.INFORMATION);
-            RunUpdater();
             // Only a started updater brings the content up to date.
-            if (File.Exists(Path.Combine(PathHelper.FhBinDirPath, cmptool)))
+            if (RunUpdater())
                 SetVersionsToSettings();
         }
 
@@ -195,8 +194,8 @@ namespace FH2Common
             return true;
         }
 
-        /** launches the updater separately */
-        public void RunUpdater()
+        /** launches the updater separately; false when it could not be installed */
+        public bool RunUpdater()
         {
             // run the updater in the background, from bin where RepairOrInstallUpdater puts it
             string cmptoolPath = Path.Combine(PathHelper.FhBinDirPath, cmptool);
@@ -214,10 +213,9 @@ namespace FH2Common
                 /* in the event the file gets removed before running, install a new copy */
                 Program.Report(null, "Community Map Pack Updater is not installed, installing", CustomMessageBoxIcons.INFORMATION);
                 RepairOrInstallUpdater();
-                if (File.Exists(cmptoolPath))
-                    RunUpdater();
-                return;
+                return File.Exists(cmptoolPath) && RunUpdater();
             }
+            return true;
         }
 
         /** removes the updater from fh2-community-updater.exe 
