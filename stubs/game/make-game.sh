@@ -7,10 +7,10 @@
 # distribution in the user's; the game's documents folder, where Mono keeps it ($HOME/Battlefield
 # 2), with its default settings and one profile, unless it is there; in the local data folder
 # ($XDG_DATA_HOME or ~/.local/share, the launcher's %localappdata%) the game's Screenshots folder
-# and Temp (%temp%); the Windows programs the launcher calls
-# (stubs/windows) in windows/, which goes on PATH; and the built binaries (the .exe and .dll files
-# of each BINARIES folder) in mods/fh2/bin, where the launcher and the updater live, beside the new
-# updater (FH2UpdaterNew.exe) as a GameStandIn copy.
+# and Temp (%temp%); the Windows programs the launcher calls (stubs/windows) in windows/, which
+# goes on PATH; and the built binaries (the .exe and .dll files of each BINARIES folder) in
+# mods/fh2/bin, where the launcher and the updater live, beside the new updater (FH2UpdaterNew.exe)
+# as a GameStandIn copy.
 # usage: make-game.sh GAME_FOLDER [VERSION] [BINARIES...]   (build first: dotnet build FH2.slnx)
 set -euo pipefail
 root=$(cd "$(dirname "$0")/../.." && pwd)

@@ -182,6 +182,15 @@ namespace FH2Launcher.Tests
         }
 
         /// <summary>Starts the launcher, closes what opens, and checks that Options came before the main window.</summary>
+        /// <summary>A profile folder with the game's default settings and this Profile.con.</summary>
+        static void WriteProfile(string folder, string profileCon)
+        {
+            Directory.CreateDirectory(folder);
+            foreach (string con in new[] { "Audio.con", "General.con", "Video.con" })
+                File.Copy(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "Battlefield 2", con), Path.Combine(folder, con), true);
+            File.WriteAllText(Path.Combine(folder, "Profile.con"), profileCon);
+        }
+
         static Ui StartAndSeeOptionsFirst()
         {
             var ui = new Ui();
@@ -207,12 +216,8 @@ namespace FH2Launcher.Tests
             string gameplayCon = Path.Combine(Launcher.ModDir, "fh2settings", "gameplay.con");
             File.WriteAllText(gameplayCon, File.ReadAllText(gameplayCon).Replace("game.botNumber 16", "game.botNumber 999"));
             // A profile the game's own documents folder kept is brought in as well.
-            string documents = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
-            string oldFolder = Path.Combine(documents, "Forgotten Hope 2"), oldProfile = Path.Combine(oldFolder, "Profiles", "0001");
-            Directory.CreateDirectory(oldProfile);
-            foreach (string con in new[] { "Audio.con", "General.con", "Video.con" })
-                File.Copy(Path.Combine(documents, "Battlefield 2", con), Path.Combine(oldProfile, con));
-            File.WriteAllText(Path.Combine(oldProfile, "Profile.con"), "LocalProfile.setName \"veteran\"\nLocalProfile.setGamespyNick \"\"\n");
+            string oldFolder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "Forgotten Hope 2");
+            WriteProfile(Path.Combine(oldFolder, "Profiles", "0001"), "LocalProfile.setName \"veteran\"\nLocalProfile.setGamespyNick \"\"\n");
             Ui ui;
             try { ui = StartAndSeeOptionsFirst(); }
             finally { Directory.Delete(oldFolder, true); }
@@ -226,11 +231,7 @@ namespace FH2Launcher.Tests
         {
             Launcher.Prepare();
             File.WriteAllText("/tmp/fh2-stubs/gamespy-logins", "gamer:goodpass\n");
-            string profile = Path.Combine(FH2Common.PathHelper.FhAppDataPath, "Profiles", "0002");
-            Directory.CreateDirectory(profile);
-            foreach (string con in new[] { "Audio.con", "General.con", "Video.con" })
-                File.Copy(Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "Battlefield 2", con), Path.Combine(profile, con), true);
-            File.WriteAllText(Path.Combine(profile, "Profile.con"), "LocalProfile.setName \"gamer\"\nLocalProfile.setNick \"gamer\"\nLocalProfile.setGamespyNick \"gamer\"\n");
+            WriteProfile(Path.Combine(FH2Common.PathHelper.FhAppDataPath, "Profiles", "0002"), "LocalProfile.setName \"gamer\"\nLocalProfile.setNick \"gamer\"\nLocalProfile.setGamespyNick \"gamer\"\n");
             var ui = new Ui();
             int tries = 0;
 
