@@ -16,7 +16,7 @@ set -euo pipefail
 root=$(cd "$(dirname "$0")/../.." && pwd)
 game=$1; version=${2:-2.6.100}; shift $(( $# < 2 ? $# : 2 ))
 conf=${CONFIGURATION:-Debug}
-[ $# -gt 0 ] || set -- "$root/001_FH2Updater/bin/$conf/net48" "$root/002_FH2Launcher/bin/$conf/net48"
+[ $# -gt 0 ] || set -- "$root/FH2Updater/bin/$conf/net48" "$root/FH2Launcher/bin/$conf/net48"
 standin="$root/stubs/game/bin/$conf/net48/GameStandIn.exe"
 
 mkdir -p "$game/mods/fh2/bin"

@@ -34,7 +34,7 @@ namespace FH2Launcher.Tests
         /// </summary>
         public static void Prepare(bool firstRun = false)
         {
-            Stubs.Script("stubs/game/make-game.sh", Game, "2.6.100", Path.Combine(Stubs.RepoRoot, "001_FH2Updater", "bin", Stubs.Configuration, "net48"));
+            Stubs.Script("stubs/game/make-game.sh", Game, "2.6.100", Path.Combine(Stubs.RepoRoot, "FH2Updater", "bin", Stubs.Configuration, "net48"));
             Properties.Settings.Default.Reset();
             Properties.Settings.Default.FirstRun = firstRun;
             // After the first run the account chosen is kept; "*" is the dummy account, no login.
