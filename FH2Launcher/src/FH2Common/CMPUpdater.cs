@@ -58,7 +58,7 @@ namespace FH2Common
                     if (ex.Response != null)
                     {
                         // The below statuscode is used for further debugging beyond this, it doesn't affect the updating or server connections
-                        var response = (ex.Response as HttpWebResponse).StatusCode;
+                        var statusCode = (ex.Response as HttpWebResponse).StatusCode;
                         ex.Response.Close();
                     }
                 }
@@ -146,9 +146,9 @@ namespace FH2Common
              */
 
             string aMessage = "Following Community Map Pack minimod and maps are out of date: \n";
-            foreach (var mylist in versions)
+            foreach (var version in versions)
             {
-                aMessage += " - " + versiontitles[mylist.Key] + ", \n";
+                aMessage += " - " + versiontitles[version.Key] + ", \n";
             }
             aMessage += " launching Community Map Pack Updater after clicking close!";
 
@@ -161,18 +161,18 @@ namespace FH2Common
         /** Sets all of the current cached versions to the settings. */
         public void SetVersionsToSettings()
         {
-            foreach (var mylist in versions)
+            foreach (var version in versions)
             {
-                switch (mylist.Key)
+                switch (version.Key)
                 {
                     case "CMP":
-                        FH2Launcher.Properties.Settings.Default.CMPMinimodVersion = mylist.Value;
+                        FH2Launcher.Properties.Settings.Default.CMPMinimodVersion = version.Value;
                         break;
                     case "CMPT":
-                        FH2Launcher.Properties.Settings.Default.CMPTournamentVersion = mylist.Value;
+                        FH2Launcher.Properties.Settings.Default.CMPTournamentVersion = version.Value;
                         break;
                     case "CMPSP":
-                        FH2Launcher.Properties.Settings.Default.CMPSPVersion = mylist.Value;
+                        FH2Launcher.Properties.Settings.Default.CMPSPVersion = version.Value;
                         break;
                 }
             }

@@ -83,7 +83,7 @@ namespace FH2Common
 
         public static CultureInfo GetGameLanguage()
         {
-            // Reference: https://msdn.microsoft.com/en-us/library/system.glo.cultureinfo(v=vs.110).aspx
+            // Reference: https://msdn.microsoft.com/en-us/library/system.globalization.cultureinfo(v=vs.110).aspx
             string gameLanguage;
             try
             {

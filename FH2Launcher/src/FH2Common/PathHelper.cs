@@ -38,7 +38,7 @@ namespace FH2Common
 
         static string _FhMoviesDirPath = null;
 
-        static string _FhDocPath = null;
+        static string _FhAppDataPath = null;
         
         public static string BfPath { get; private set; }
         public static string LocalAppData { get; private set; }
@@ -78,7 +78,7 @@ namespace FH2Common
         /// <summary>
         /// Based on the local application data folder, not BfPath.
         /// </summary>
-        public static string FhAppDataPath { get { return _FhDocPath ?? (_FhDocPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Forgotten Hope 2")); } }
+        public static string FhAppDataPath { get { return _FhAppDataPath ?? (_FhAppDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Forgotten Hope 2")); } }
 
         public static void Init(string battlefieldPath)
         {

@@ -329,7 +329,7 @@ namespace FH2Updater
         {
             try
             {
-                ProcessUnhadledException(t.Exception);
+                ProcessUnhandledException(t.Exception);
             }
             catch
             {
@@ -342,7 +342,7 @@ namespace FH2Updater
         {
             try
             {
-                ProcessUnhadledException((Exception)e.ExceptionObject);
+                ProcessUnhandledException((Exception)e.ExceptionObject);
             }
             catch
             {
@@ -351,7 +351,7 @@ namespace FH2Updater
             }
         }
 
-        static void ProcessUnhadledException(Exception ex)
+        static void ProcessUnhandledException(Exception ex)
         {
             // Shutdown runs before the message box, so the updater is stopped even while the error
             // is on screen.
