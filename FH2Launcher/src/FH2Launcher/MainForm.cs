@@ -233,11 +233,11 @@ namespace FH2Launcher
 
         private void ButtonScreenshots_Click(object sender, EventArgs e)
         {
-            String externalAppDir = Environment.ExpandEnvironmentVariables("%localappdata%\\Forgotten Hope 2\\Screenshots");
-            if (Directory.Exists(externalAppDir))
-                System.Diagnostics.Process.Start("explorer.exe", externalAppDir.EscapeCommandLineArg());
+            String screenshotsDir = Environment.ExpandEnvironmentVariables("%localappdata%\\Forgotten Hope 2\\Screenshots");
+            if (Directory.Exists(screenshotsDir))
+                System.Diagnostics.Process.Start("explorer.exe", screenshotsDir.EscapeCommandLineArg());
             else
-                Console.WriteLine("The directory does not exist: " + externalAppDir);
+                Console.WriteLine("The directory does not exist: " + screenshotsDir);
         }
 
         private void ButtonServers_Click(object sender, EventArgs e)

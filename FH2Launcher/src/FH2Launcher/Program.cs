@@ -61,11 +61,11 @@ namespace FH2Launcher
 
             // A restart with admin rights brings the language to set ("--set-language <name>").
             var launcherArgs = new List<string>(args);
-            int setLanguage = launcherArgs.IndexOf(SetLanguageArg);
-            if (setLanguage >= 0 && setLanguage + 1 < launcherArgs.Count)
+            int setLanguageIndex = launcherArgs.IndexOf(SetLanguageArg);
+            if (setLanguageIndex >= 0 && setLanguageIndex + 1 < launcherArgs.Count)
             {
-                I18N.SetGameLanguage(I18N.GetLanguageByEnglishName(launcherArgs[setLanguage + 1]));
-                launcherArgs.RemoveRange(setLanguage, 2);
+                I18N.SetGameLanguage(I18N.GetLanguageByEnglishName(launcherArgs[setLanguageIndex + 1]));
+                launcherArgs.RemoveRange(setLanguageIndex, 2);
             }
             LauncherArgs = launcherArgs.ToArray();
 

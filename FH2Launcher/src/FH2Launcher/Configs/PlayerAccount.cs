@@ -239,7 +239,7 @@ namespace FH2Launcher.Configs
                 generalCon.Save();
 
                 // Convert server settings
-                ConFile controllerCon = new ConFile(Path.Combine(tDir, "ServerSettings.con"), false);
+                ConFile profileServerSettingsCon = new ConFile(Path.Combine(tDir, "ServerSettings.con"), false);
 
                 // Ignore out-dated Fh1 support file and fall back to new one directly
                 string srcSettingsPath = Path.Combine(DefaultsPath, "ServerSettings.con");
@@ -257,79 +257,79 @@ namespace FH2Launcher.Configs
                     serverName = GOOD_SERVER_NAME;
                 }
                 // The server password is always written empty on import.
-                controllerCon.SetStrOption("GameServerSettings.setServerName", serverName, true);
-                controllerCon.SetStrOption("GameServerSettings.setPassword", "", true);
+                profileServerSettingsCon.SetStrOption("GameServerSettings.setServerName", serverName, true);
+                profileServerSettingsCon.SetStrOption("GameServerSettings.setPassword", "", true);
 
                 CopyIntConOption(serverSettingsCon, "sv.internet",
-                    controllerCon, "GameServerSettings.setInternet", 0);
+                    profileServerSettingsCon, "GameServerSettings.setInternet", 0);
                 CopyIntConOption(serverSettingsCon, "sv.maxPlayers",
-                    controllerCon, "GameServerSettings.setMaxPlayers", 64);
+                    profileServerSettingsCon, "GameServerSettings.setMaxPlayers", 64);
                 CopyIntConOption(serverSettingsCon, "sv.spawnTime",
-                    controllerCon, "GameServerSettings.setSpawnTime", 15);
+                    profileServerSettingsCon, "GameServerSettings.setSpawnTime", 15);
                 CopyIntConOption(serverSettingsCon, "sv.manDownTime",
-                    controllerCon, "GameServerSettings.setManDownTime", 1);
+                    profileServerSettingsCon, "GameServerSettings.setManDownTime", 1);
                 CopyIntConOption(serverSettingsCon, "sv.ticketRatio",
-                    controllerCon, "GameServerSettings.setTicketRatio", 200);
+                    profileServerSettingsCon, "GameServerSettings.setTicketRatio", 200);
                 CopyIntConOption(serverSettingsCon, "sv.roundsPerMap",
-                    controllerCon, "GameServerSettings.setRoundsPerMap", 3);
+                    profileServerSettingsCon, "GameServerSettings.setRoundsPerMap", 3);
 
                 CopyIntConOption(serverSettingsCon, "sv.timeLimit",
-                    controllerCon, "GameServerSettings.setTimeLimit", 0);
+                    profileServerSettingsCon, "GameServerSettings.setTimeLimit", 0);
                 CopyIntConOption(serverSettingsCon, "sv.scoreLimit",
-                    controllerCon, "GameServerSettings.setScoreLimit", 0);
+                    profileServerSettingsCon, "GameServerSettings.setScoreLimit", 0);
 
                 CopyIntConOption(serverSettingsCon, "sv.soldierFriendlyFire",
-                    controllerCon, "GameServerSettings.setSoldierFF", 100);
+                    profileServerSettingsCon, "GameServerSettings.setSoldierFF", 100);
                 CopyIntConOption(serverSettingsCon, "sv.vehicleFriendlyFire",
-                    controllerCon, "GameServerSettings.setVehicleFF", 100);
+                    profileServerSettingsCon, "GameServerSettings.setVehicleFF", 100);
                 CopyIntConOption(serverSettingsCon, "sv.soldierSplashFriendlyFire",
-                    controllerCon, "GameServerSettings.setSoldierSplashFF", 100);
+                    profileServerSettingsCon, "GameServerSettings.setSoldierSplashFF", 100);
                 CopyIntConOption(serverSettingsCon, "sv.vehicleSplashFriendlyFire",
-                    controllerCon, "GameServerSettings.setVehicleSplashFF", 100);
+                    profileServerSettingsCon, "GameServerSettings.setVehicleSplashFF", 100);
                 CopyIntConOption(serverSettingsCon, "sv.tkPunishEnabled",
-                    controllerCon, "GameServerSettings.setPunishTeamKills", 1);
+                    profileServerSettingsCon, "GameServerSettings.setPunishTeamKills", 1);
                 CopyIntConOption(serverSettingsCon, "sv.votingEnabled",
-                    controllerCon, "GameServerSettings.setVotingEnabled", 1);
+                    profileServerSettingsCon, "GameServerSettings.setVotingEnabled", 1);
                 CopyIntConOption(serverSettingsCon, "sv.voteTime",
-                    controllerCon, "GameServerSettings.setVoteTime", 90);
+                    profileServerSettingsCon, "GameServerSettings.setVoteTime", 90);
                 CopyIntConOption(serverSettingsCon, "sv.minPlayersForVoting",
-                    controllerCon, "GameServerSettings.setMinPlayersForVoting", 2);
+                    profileServerSettingsCon, "GameServerSettings.setMinPlayersForVoting", 2);
                 CopyIntConOption(serverSettingsCon, "sv.teamVoteOnly",
-                    controllerCon, "GameServerSettings.setTeamVoteOnly", 1);
+                    profileServerSettingsCon, "GameServerSettings.setTeamVoteOnly", 1);
                 CopyIntConOption(serverSettingsCon, "sv.voipEnabled",
-                    controllerCon, "GameServerSettings.setVoipEnabled", 1);
+                    profileServerSettingsCon, "GameServerSettings.setVoipEnabled", 1);
                 CopyIntConOption(serverSettingsCon, "sv.voipQuality",
-                    controllerCon, "GameServerSettings.setVoipQuality", 3);
+                    profileServerSettingsCon, "GameServerSettings.setVoipQuality", 3);
                 CopyIntConOption(serverSettingsCon, "sv.voipServerRemote",
-                    controllerCon, "GameServerSettings.setVoipServerRemote", 0);
+                    profileServerSettingsCon, "GameServerSettings.setVoipServerRemote", 0);
                 CopyStrConOption(serverSettingsCon, "sv.voipServerRemoteIP",
-                    controllerCon, "GameServerSettings.setVoipServerRemoteIP", "");
+                    profileServerSettingsCon, "GameServerSettings.setVoipServerRemoteIP", "");
                 CopyIntConOption(serverSettingsCon, "sv.voipServerPort",
-                    controllerCon, "GameServerSettings.setVoipServerPort", 55125);
+                    profileServerSettingsCon, "GameServerSettings.setVoipServerPort", 55125);
                 CopyIntConOption(serverSettingsCon, "sv.voipBFClientPort",
-                    controllerCon, "GameServerSettings.setVoipBFClientPort", 55123);
+                    profileServerSettingsCon, "GameServerSettings.setVoipBFClientPort", 55123);
                 CopyIntConOption(serverSettingsCon, "sv.voipBFServerPort",
-                    controllerCon, "GameServerSettings.setVoipBFServerPort", 55124);
+                    profileServerSettingsCon, "GameServerSettings.setVoipBFServerPort", 55124);
                 CopyStrConOption(serverSettingsCon, "sv.voipSharedPassword",
-                    controllerCon, "GameServerSettings.setVoipSharedPassword", "");
+                    profileServerSettingsCon, "GameServerSettings.setVoipSharedPassword", "");
                 CopyIntConOption(serverSettingsCon, "sv.autoRecord",
-                    controllerCon, "GameServerSettings.setAutoRecord", 0);
+                    profileServerSettingsCon, "GameServerSettings.setAutoRecord", 0);
                 CopyIntConOption(serverSettingsCon, "sv.punkBuster",
-                    controllerCon, "GameServerSettings.setSvPunkBuster", 0);
+                    profileServerSettingsCon, "GameServerSettings.setSvPunkBuster", 0);
                 CopyIntConOption(serverSettingsCon, "sv.teamRatioPercent",
-                    controllerCon, "GameServerSettings.setTeamRatio", 100);
+                    profileServerSettingsCon, "GameServerSettings.setTeamRatio", 100);
                 CopyIntConOption(serverSettingsCon, "sv.autoBalanceTeam",
-                    controllerCon, "GameServerSettings.setAutoBalanceTeam", 1);
+                    profileServerSettingsCon, "GameServerSettings.setAutoBalanceTeam", 1);
                 CopyIntConOption(serverSettingsCon, "sv.friendlyFireWithMines",
-                    controllerCon, "GameServerSettings.setFriendlyFireWithMines", 1);
+                    profileServerSettingsCon, "GameServerSettings.setFriendlyFireWithMines", 1);
                 CopyIntConOption(serverSettingsCon, "sv.coopBotRatio",
-                    controllerCon, "GameServerSettings.setCoopBotRatio", 50);
+                    profileServerSettingsCon, "GameServerSettings.setCoopBotRatio", 50);
                 CopyIntConOption(serverSettingsCon, "sv.coopBotCount",
-                    controllerCon, "GameServerSettings.setCoopBotCount", 48);
+                    profileServerSettingsCon, "GameServerSettings.setCoopBotCount", 48);
                 CopyIntConOption(serverSettingsCon, "sv.coopBotDifficulty",
-                    controllerCon, "GameServerSettings.setCoopBotDifficulty", 70);
-                controllerCon.SetIntOption("GameServerSettings.setNoVehicles", 0);
-                controllerCon.Save();
+                    profileServerSettingsCon, "GameServerSettings.setCoopBotDifficulty", 70);
+                profileServerSettingsCon.SetIntOption("GameServerSettings.setNoVehicles", 0);
+                profileServerSettingsCon.Save();
 
                 // Runs after the defaults were copied, so a broken default Controls.con is
                 // repaired in the new profile too.
@@ -688,16 +688,16 @@ namespace FH2Launcher.Configs
             int remainingFiles = fileNames.Length;
             foreach (string fileName in fileNames)
             {
-                string srcFile = Path.Combine(dstDirPath, fileName);
-                if (File.Exists(srcFile))
+                string dstFile = Path.Combine(dstDirPath, fileName);
+                if (File.Exists(dstFile))
                 {
                     --remainingFiles;
                     continue;
                 }
-                string dstFile = Path.Combine(srcDirPath, fileName);
-                if (File.Exists(dstFile))
+                string srcFile = Path.Combine(srcDirPath, fileName);
+                if (File.Exists(srcFile))
                 {
-                    PathHelper.CopyFile(dstFile, srcFile);
+                    PathHelper.CopyFile(srcFile, dstFile);
                     --remainingFiles;
                 }
             }

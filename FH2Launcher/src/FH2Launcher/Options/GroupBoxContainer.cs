@@ -51,7 +51,7 @@ namespace FH2Launcher.Options
         {
             // A local copy holds the next column state; the field's column is still read from the
             // field, and the next state is stored only at the end of AddField.
-            var ColumnMode = this.ColumnMode;
+            var nextColumnMode = this.ColumnMode;
 
             // Predict primary control location...
             var x = LEFT_BORDER_SPACE;
@@ -60,7 +60,7 @@ namespace FH2Launcher.Options
                 case FieldColumnModes.TwoColumns_1:
                     if (container.RightAnchor == RightBorderAnchor.RightBorder)
                         container.RightAnchor = RightBorderAnchor.Middle;
-                    ColumnMode = FieldColumnModes.TwoColumns_2;
+                    nextColumnMode = FieldColumnModes.TwoColumns_2;
                     break;
                 case FieldColumnModes.TwoColumns_2:
                     // The second column starts past half the box plus half the gap; for a 400 px
@@ -68,7 +68,7 @@ namespace FH2Launcher.Options
                     x = (BoxControl.Width + SPACE_BETWEEN_COLUMNS) / 2;
                     if (container.RightAnchor == RightBorderAnchor.Middle)
                         container.RightAnchor = RightBorderAnchor.RightBorder;
-                    ColumnMode = FieldColumnModes.TwoColumns_1;
+                    nextColumnMode = FieldColumnModes.TwoColumns_1;
                     break;
             }
 
@@ -115,7 +115,7 @@ namespace FH2Launcher.Options
             AddControl(container.PrimaryControl);
             AddControl(container.SecondaryButton);
 
-            this.ColumnMode = ColumnMode;
+            this.ColumnMode = nextColumnMode;
         }
 
 

@@ -56,7 +56,7 @@ namespace FH2Launcher.Options
             // constructors are not yet assigned here.
             CreateControls();
 
-            int label_width = 0;
+            int nextBoxTop = 0;
             foreach (GroupBoxContainer gb in GroupBoxes)
                 gb.PlaceControls();
 
@@ -64,12 +64,12 @@ namespace FH2Launcher.Options
             // final positions.
             PostCreateControls();
 
-            // Make all labels the same width.
-            label_width = 0;
-            // Each group box receives the widest label width found so far and returns the updated
-            // width.
+            // Stack the group boxes.
+            nextBoxTop = 0;
+            // Each group box is placed at the top it receives and returns where the next box
+            // starts.
             foreach (GroupBoxContainer gb in GroupBoxes)
-                label_width = gb.Finalize(label_width);
+                nextBoxTop = gb.Finalize(nextBoxTop);
 
             ResumeLayout(false);
             PerformLayout();

@@ -102,22 +102,22 @@ namespace FH2Launcher.Options
                 AddCheckBox("UseFhUpdaterNew", "Use the new FH2Updater (beta only)");
             }
 
-            CheckBox cb1 = AddCheckBox("LimitUploadSpeed", "Limit upload speed to other downloaders to, KB/sec:");
+            CheckBox limitUploadSpeedBox = AddCheckBox("LimitUploadSpeed", "Limit upload speed to other downloaders to, KB/sec:");
             AttachFieldValueChangeEvent("LimitUploadSpeed", new EventHandler(LimitUploadSpeed_OnChange));
             // The number box has no label; it is placed on the checkbox's row right after its
             // text.
-            NumericUpDown nud2 = AddNumberBox("MaxUploadSpeed", null, 0, 1024*1024, 1, 80);
-            nud2.Left = cb1.Left + cb1.PreferredSize.Width + 1;
-            int cb3Top = cb1.Top;
-            nud2.Top = cb3Top;
+            NumericUpDown maxUploadSpeedBox = AddNumberBox("MaxUploadSpeed", null, 0, 1024*1024, 1, 80);
+            maxUploadSpeedBox.Left = limitUploadSpeedBox.Left + limitUploadSpeedBox.PreferredSize.Width + 1;
+            int checkBoxTop = limitUploadSpeedBox.Top;
+            maxUploadSpeedBox.Top = checkBoxTop;
             // Vertically centres the checkbox on the taller number box, for example a box 4 pixels
             // higher moves the checkbox down 2.
-            cb1.Top = cb3Top + (nud2.Height - cb1.Height)/2;
+            limitUploadSpeedBox.Top = checkBoxTop + (maxUploadSpeedBox.Height - limitUploadSpeedBox.Height)/2;
 
-            Button bt1 = AddButton("CheckForUpdates", "Check for updates", new EventHandler(ButtonCheckForUpdates_Click), 90);
-            Button bt2 = AddButton("Repair", "Repair", new EventHandler(ButtonRepair_Click), 90);
+            Button checkForUpdatesButton = AddButton("CheckForUpdates", "Check for updates", new EventHandler(ButtonCheckForUpdates_Click), 90);
+            Button repairButton = AddButton("Repair", "Repair", new EventHandler(ButtonRepair_Click), 90);
             // Lines both buttons up in a row 8 pixels below the first button's top.
-            DialogBase.LeftAlignButtons(new Button[] { bt1, bt2 }, bt1.Left, bt1.Top + 8);
+            DialogBase.LeftAlignButtons(new Button[] { checkForUpdatesButton, repairButton }, checkForUpdatesButton.Left, checkForUpdatesButton.Top + 8);
         }
 
         protected override void PostCreateControls()
@@ -160,15 +160,15 @@ namespace FH2Launcher.Options
 
             // A stored speed of 0 means no limit; the number box then keeps its own value and is
             // disabled.
-            var MaxUploadSpeed = FH2Launcher.Configs.Update.MaxUploadSpeed;
-            if (MaxUploadSpeed == 0)
+            var maxUploadSpeed = FH2Launcher.Configs.Update.MaxUploadSpeed;
+            if (maxUploadSpeed == 0)
             {
                 LimitUploadSpeed = false;
             }
             else
             {
                 this["LimitUploadSpeed"] = true;
-                this["MaxUploadSpeed"] = MaxUploadSpeed;
+                this["MaxUploadSpeed"] = maxUploadSpeed;
             }
             // Handlers are not attached yet, so the enabled state of the number box is set here
             // directly.

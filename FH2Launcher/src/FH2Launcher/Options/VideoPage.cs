@@ -96,14 +96,14 @@ namespace FH2Launcher.Options
 			AddLabel("VSyncNote", "Dummy");
 
 			AddGroupBox("Frame Rate");
-			CheckBox focus = AddCheckBox("LockFps", "Limit the maximum frame rate to:");
+			CheckBox lockFpsBox = AddCheckBox("LockFps", "Limit the maximum frame rate to:");
 			AttachFieldValueChangeEvent("LockFps", LockFps_OnChange);
 			NumericUpDown fpsLimit = AddNumberBox("MaxFpsRate", null, 1, 1000, 1, 80);
 			// Places the number box right after the checkbox text, on the same row, then centres
 			// the checkbox vertically against it.
-			fpsLimit.Left = focus.Left + focus.PreferredSize.Width + 1;
-			fpsLimit.Top = focus.Top;
-			focus.Top += (fpsLimit.Height - focus.Height) / 2;
+			fpsLimit.Left = lockFpsBox.Left + lockFpsBox.PreferredSize.Width + 1;
+			fpsLimit.Top = lockFpsBox.Top;
+			lockFpsBox.Top += (fpsLimit.Height - lockFpsBox.Height) / 2;
 			AddCheckBox("ShowFps", "Show frame rate in game");
 
 			AddGroupBox("");
