@@ -188,8 +188,8 @@ namespace FH2Launcher
         SocialButton AddSocialButton(Image normalImage, Image hoverImage, ref int leftX, int topY, string url, string toolTip)
         {
             // One extra pixel each way leaves room for the 1-pixel pressed shift.
-            int width = hoverImage.Size.Width + 1;
-            int height = hoverImage.Size.Height + 1;
+            int width = hoverImage.Size.Width + MainFormButton.BUTTON_PRESSED_HORZ_OFFSET;
+            int height = hoverImage.Size.Height + MainFormButton.BUTTON_PRESSED_VERT_OFFSET;
             SocialButton ret = new SocialButton(normalImage, hoverImage, leftX, topY, width, height, 0, 0, url);
             Controls.Add(ret);
 

@@ -266,7 +266,7 @@ namespace FH2Updater
                 msgBox.AddButton("Stop", false, false);
                 msgBox.AddButton("Don't Stop", true, false);
                 // Index 0 is the first button added, "Stop".
-                if (msgBox.Show() == 0) Worker.CancelAsync();
+                if (msgBox.Show() == CustomMessageBox.ButtonIndex.Btn0) Worker.CancelAsync();
             }
         }
 

@@ -257,7 +257,7 @@ namespace FH2Launcher.Configs
 				cmdLineSB.Append(' ');
 				cmdLineSB.Append(MaxUploadSpeed.ToStr());
 				cmdLineSB.Append(' ');
-				cmdLineSB.Append(Program.Settings.UseGameSpyProxy == true ? (int) 1 : (int) 0);
+				cmdLineSB.Append(Program.Settings.UseGameSpyProxy == true ? 1 : 0);
 				if (BetaTest.IsBeta)
 				{
 					cmdLineSB.Append(' ');
@@ -372,7 +372,7 @@ namespace FH2Launcher.Configs
 						msgBox.AddButton("Cancel");
 
 					// Button 0 is Options. Any other choice ends the attempt.
-					if (msgBox.Show() != 0)
+					if (msgBox.Show() != CustomMessageBox.ButtonIndex.Btn0)
 						return UpdaterReturnValues.FatalError;
 
 					var optionsForm = new OptionsForm(null);
@@ -432,7 +432,7 @@ namespace FH2Launcher.Configs
 				var msgBox = new CustomMessageBox(owner) { Text = question, IconType = CustomMessageBoxIcons.WARNING };
 				msgBox.AddButton(continueButton);
 				msgBox.AddButton("Cancel");
-				if (msgBox.Show() == 0)
+				if (msgBox.Show() == CustomMessageBox.ButtonIndex.Btn0)
 					return Repair(owner);
 				else
 					return UpdaterReturnValues.FatalError;
@@ -459,7 +459,7 @@ namespace FH2Launcher.Configs
 					var msgBox = new CustomMessageBox(owner) { Text = String.Format("New {0} version of {1} is available.\n\nDo you want to update?", latestVersion, Application.ProductName), IconType = CustomMessageBoxIcons.QUESTION };
 					msgBox.AddButton("Update");
 					msgBox.AddButton("Don't Update");
-					if (msgBox.Show() == 0 && LaunchUpdater(owner, latestVersion))
+					if (msgBox.Show() == CustomMessageBox.ButtonIndex.Btn0 && LaunchUpdater(owner, latestVersion))
 						return UpdaterReturnValues.UpdateInitiated;
 				}
 				else if (owner != null)
@@ -498,7 +498,7 @@ namespace FH2Launcher.Configs
 				var msgBox = new CustomMessageBox(owner) { Text = StrUtils.FormatError("verifying beta account credentials", result.ErrorMessage), IconType = CustomMessageBoxIcons.WARNING };
 				msgBox.AddButton("Ignore", true);
 				msgBox.AddButton("Cancel");
-				return msgBox.Show() == 0;
+				return msgBox.Show() == CustomMessageBox.ButtonIndex.Btn0;
 			}
 
 			// Credentials count as rejected only when the request finished uncancelled with a null

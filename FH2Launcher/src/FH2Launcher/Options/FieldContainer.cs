@@ -84,7 +84,7 @@ namespace FH2Launcher.Options
                 // centred vertically on it; the control is then moved right past the widest label
                 // so all controls in the box line up.
                 LabelControl.Location = new Point(
-                    PrimaryControl.Left + -3,
+                    PrimaryControl.Left + GroupBoxContainer.LABEL_HOFFSET,
                     PrimaryControl.Top + (PrimaryControl.Height - LabelControl.Height) / 2
                     );
                 PrimaryControl.Location = new Point(
@@ -104,7 +104,7 @@ namespace FH2Launcher.Options
                     case RightBorderAnchor.RightBorder:
                         // 12 is the group box right border, so the control ends 12 px inside the
                         // box, less the secondary button and its gap.
-                        width = clientWidth - PrimaryControl.Left - 12;
+                        width = clientWidth - PrimaryControl.Left - GroupBoxContainer.RIGHT_BORDER_SPACE;
                         if (SecondaryButton != null)
                             width -= SECONDARY_BUTTON_SPACE + SecondaryButton.Width;
                         break;
@@ -112,7 +112,7 @@ namespace FH2Launcher.Options
                         // Middle ends the control at the left half of the box, minus half the 10
                         // px column gap; for a 400 px box that is (400 - 10) / 2 = 195 minus the
                         // control's left.
-                        width = (clientWidth - 10) / 2 - PrimaryControl.Left;
+                        width = (clientWidth - GroupBoxContainer.SPACE_BETWEEN_COLUMNS) / 2 - PrimaryControl.Left;
                         if (SecondaryButton != null)
                             width -= SECONDARY_BUTTON_SPACE + SecondaryButton.Width;
                         break;

@@ -36,7 +36,7 @@ namespace FH2Launcher.Options
             // the floor below raises to 400.
             var width = new CheckBox() { Text = "Limit upload speed to other downloaders to, KB/sec:", AutoSize = true }.PreferredSize.Width + 1
                       + 80
-                      + 12 + 12;
+                      + GroupBoxContainer.LEFT_BORDER_SPACE + GroupBoxContainer.RIGHT_BORDER_SPACE;
             if (width < 400) width = 400;
 
             ListBoxPages = new ListBox() { TabIndex = 0, Location = new Point(7, 8), Width = 110 };
@@ -256,7 +256,7 @@ namespace FH2Launcher.Options
             if (BetaTest.IsBeta && !UpdatePage.VerifyBetaAccount())
                 return false;
 
-            var err/*or*/ = (string)null;
+            string err = null;
             try
             {
                 // Pages push into the shared settings objects before the config files are written;
@@ -307,7 +307,7 @@ namespace FH2Launcher.Options
                 msgbox.AddButton("Cancel", false, false);
                 msgbox.AddButton("Continue", true, false);
                 // Index 1 is "Continue", matching the order the buttons were added.
-                if (msgbox.Show() == 1)
+                if (msgbox.Show() == CustomMessageBox.ButtonIndex.Btn1)
                 {
                     Program.RestartWithAdminRights(Gameplay.NeedsRestartCmdArgs);
                     return true;
@@ -342,14 +342,14 @@ namespace FH2Launcher.Options
                     // (Cancel or the box closed) keeps the dialog open.
                     switch (index)
                     {
-                        case 0:
+                        case CustomMessageBox.ButtonIndex.Btn0:
                             if (!Save())
                             {
                                 e.Cancel = true;
                                 return;
                             }
                             break;
-                        case 1: break;
+                        case CustomMessageBox.ButtonIndex.Btn1: break;
                         default:
                             e.Cancel = true;
                             return;

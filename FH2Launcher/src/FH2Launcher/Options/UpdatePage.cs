@@ -268,7 +268,7 @@ namespace FH2Launcher.Options
 
                 int answer = message.Show();
                 // Index 0 is the first button added, Save.
-                if (answer == 0)
+                if (answer == CustomMessageBox.ButtonIndex.Btn0)
                 {
                     if (!Owner.Save())
                         return false;
