@@ -169,7 +169,7 @@ namespace FH2Launcher.Tests
                     step++;
                 }
                 else
-                    // The refusals' Close, then Cancel when asked whether to save the changes.
+                    // The refusals' Close, then Don't Save when asked whether to save the changes.
                     return Ui.Click(form, "Close") || Ui.Click(form, "Don't Save");
                 return true;
             });
@@ -181,7 +181,6 @@ namespace FH2Launcher.Tests
             Assert.DoesNotContain("ab", File.ReadAllText(Path.Combine(Launcher.ModDir, "fh2settings", "gameplay.con")));
         }
 
-        /// <summary>Starts the launcher, closes what opens, and checks that Options came before the main window.</summary>
         /// <summary>A profile folder with the game's default settings and this Profile.con.</summary>
         static void WriteProfile(string folder, string profileCon)
         {
@@ -191,6 +190,7 @@ namespace FH2Launcher.Tests
             File.WriteAllText(Path.Combine(folder, "Profile.con"), profileCon);
         }
 
+        /// <summary>Starts the launcher, closes what opens, and checks that Options came before the main window.</summary>
         static Ui StartAndSeeOptionsFirst()
         {
             var ui = new Ui();
